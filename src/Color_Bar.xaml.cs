@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Ink;
 using System.Windows.Input;
-using PellaTix;
 using System.Windows.Media.Animation;
 
 namespace Sniptool

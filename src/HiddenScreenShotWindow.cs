@@ -32,7 +32,7 @@ namespace Sniptool
 		
 		private Quick_Save_Control Save_Control;
 		private Grid BG_Grid = new Grid();
-		private ShowLupe Lupe_Control;
+		private BildschirmLupe Lupe_Control;
 		private DispatcherTimer timer;
 		
 		public HiddenScreenShotWindow()
@@ -195,7 +195,7 @@ namespace Sniptool
 				
 				this.Topmost = false;
 				
-				Print_Helper.ShowPrintPreview(testscreenshot);
+				Save_Image_Helper.ShowPrintPreview(testscreenshot);
 			}
 			catch (Exception) {}
 		}		
@@ -213,7 +213,7 @@ namespace Sniptool
 				
 				this.Topmost = false;
 				
-				Print_Helper.ShowEditorPreview(testscreenshot);
+				Save_Image_Helper.ShowEditorPreview(testscreenshot);
 			}
 			catch (Exception) {}
 		}		
@@ -238,7 +238,7 @@ namespace Sniptool
 				
 				if(Einstellungen.Show_Lupe)
 				{
-					Lupe_Control = new ShowLupe(8);
+					Lupe_Control = new BildschirmLupe(8);
 					AktiveControl.Children.Add(Lupe_Control);
 				}
 				break;
@@ -413,7 +413,7 @@ namespace Sniptool
 			if (AktiveControl.get_Pos().Width < 5 || AktiveControl.get_Pos().Height < 5) {return;}
 			if(Lupe_Control != null)
 			{
-				Lupe_Control.Close();
+				Lupe_Control.Stop_Lupe();
 				AktiveControl.Children.Remove(Lupe_Control);
 				Lupe_Control = null;
 			}
@@ -429,7 +429,7 @@ namespace Sniptool
 		{
 			if(Lupe_Control != null)
 			{
-				Lupe_Control.Close();
+				Lupe_Control.Stop_Lupe();
 				BG_Grid.Children.Remove(Lupe_Control);
 				Lupe_Control = null;
 			}
@@ -444,7 +444,7 @@ namespace Sniptool
 			
 			if(Lupe_Control != null)
 			{
-				Lupe_Control.Update_Zoom(e, AktiveControl.get_Pos());
+				Lupe_Control.Update_Zoom(e.GetPosition(this));
 			}
 			
 			AktiveControl.Screen_MouseMove(sender, e);

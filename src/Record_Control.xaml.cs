@@ -7,7 +7,6 @@
  * column of the toolbar drags it around. Save_Record only builds a path for the video. Clear nulls
  * the timer, the stopwatch and the content, so it must be the last call.
  */
-using Sniptool.Resources;
 
 using System;
 using System.Diagnostics;

@@ -286,7 +286,7 @@ namespace Sniptool {
             Record_Helper.Start_Record((int)pos.X, (int) pos.Y, (int)pos.Width, (int)pos.Height,record_output_File);
             Rec_Control.Start_Timer();
 
-            Screen_Helper.Hide_Window(this);
+            Win32_Helper.Show_Window(false, this);
         }
 
         private void BTN_CANCEL_MouseDown(object sender, MouseButtonEventArgs e) {
@@ -415,7 +415,7 @@ namespace Sniptool {
                 ms.Close();
 
                 Topmost = false;
-                Print_Helper.ShowPrintPreview(_saveBitmap);
+                Save_Image_Helper.ShowPrintPreview(_saveBitmap);
             } catch (Exception ex) {
             }
         }
@@ -433,7 +433,7 @@ namespace Sniptool {
                 ms.Close();
 
                 Topmost = false;
-                Print_Helper.ShowEditorPreview(_saveBitmap);
+                Save_Image_Helper.ShowEditorPreview(_saveBitmap);
                 
             } catch (Exception ex) {
             }
@@ -497,7 +497,7 @@ namespace Sniptool {
             while (Screenshot) {
                 switch (Aktive_ScreenshotType) {
                     case ScreenShot_Type.Rechteck:
-                        Select_Region_ScreenShot(AktiveControl.Pos);
+                        Select_Region_ScreenShot(AktiveControl.get_Pos());
 
                         timer.Stop();
                         if (!Einstellungen.Open_With_Editor) {
@@ -506,7 +506,7 @@ namespace Sniptool {
                                 if (Einstellungen.Auto_QuickShot_Save) {
                                     Add_Autosave_Window(ScreenShotImage);
                                 } else {
-                                    Add_Quick_Save(AktiveControl.Pos, ScreenShotImage);
+                                    Add_Quick_Save(AktiveControl.get_Pos(), ScreenShotImage);
                                 }
                                 return;
                             }
@@ -515,7 +515,7 @@ namespace Sniptool {
                 
                         return;
                     case ScreenShot_Type.Frei:
-                        Select_Freehand_ScreenShot(AktiveControl.Points, AktiveControl.Pos);
+                        Select_Freehand_ScreenShot(AktiveControl.Points, AktiveControl.get_Pos());
 
                         timer.Stop();
                         if (!Einstellungen.Open_With_Editor) {
@@ -524,7 +524,7 @@ namespace Sniptool {
                                 if (Einstellungen.Auto_QuickShot_Save) {
                                     Add_Autosave_Window(ScreenShotImage);
                                 } else {
-                                    Add_Quick_Save(AktiveControl.Pos, ScreenShotImage);
+                                    Add_Quick_Save(AktiveControl.get_Pos(), ScreenShotImage);
                                 }
                                 return;
                             }
@@ -533,10 +533,10 @@ namespace Sniptool {
 
                         return;
                     case ScreenShot_Type.Fenster:
-                        double x = AktiveControl.Pos.X + 1;
-                        double y = AktiveControl.Pos.Y + 1;
-                        double w = AktiveControl.Pos.Width - 2;
-                        double h = AktiveControl.Pos.Height - 2;
+                        double x = AktiveControl.get_Pos().X + 1;
+                        double y = AktiveControl.get_Pos().Y + 1;
+                        double w = AktiveControl.get_Pos().Width - 2;
+                        double h = AktiveControl.get_Pos().Height - 2;
 
                         Rect reg = new Rect(x, y, w, h);
 
@@ -549,7 +549,7 @@ namespace Sniptool {
                                 if (Einstellungen.Auto_QuickShot_Save) {
                                     Add_Autosave_Window(ScreenShotImage);
                                 } else {
-                                    Add_Quick_Save(AktiveControl.Pos, ScreenShotImage);
+                                    Add_Quick_Save(AktiveControl.get_Pos(), ScreenShotImage);
                                 }
                                 return;
                             }
@@ -558,8 +558,8 @@ namespace Sniptool {
 
                         return;
                     case ScreenShot_Type.GanzerBildschirm:
-                        AktiveControl.Pos = new Rect(Left, Top, Width - 1, Height - 1);
-                        Select_Region_ScreenShot(AktiveControl.Pos);
+                        AktiveControl.set_Pos(new Rect(Left, Top, Width - 1, Height - 1));
+                        Select_Region_ScreenShot(AktiveControl.get_Pos());
                         timer.Stop();
                         if (!Einstellungen.Open_With_Editor) {
                             if (Einstellungen.Aktive_Mode == Einstellungen.Mode.ScreenShotMode ||
@@ -567,7 +567,7 @@ namespace Sniptool {
                                 if (Einstellungen.Auto_QuickShot_Save) {
                                     Add_Autosave_Window(ScreenShotImage);
                                 } else {
-                                    Add_Quick_Save(AktiveControl.Pos, ScreenShotImage);
+                                    Add_Quick_Save(AktiveControl.get_Pos(), ScreenShotImage);
                                 }
                                 return;
                             }
@@ -576,9 +576,9 @@ namespace Sniptool {
 
                         return;
                     case ScreenShot_Type.Record:
-                        Select_Region_ScreenShot(AktiveControl.Pos);
+                        Select_Region_ScreenShot(AktiveControl.get_Pos());
                         timer.Stop();
-                        Add_Record_Control(AktiveControl.Pos);
+                        Add_Record_Control(AktiveControl.get_Pos());
                         return;
                     default:
                         return;
@@ -709,7 +709,7 @@ namespace Sniptool {
         private void HiddenScreenShotWindow_MouseUp(object sender, MouseButtonEventArgs e) {
             if (AktiveControl == null)
                 return;
-            if (AktiveControl.Pos.Width < 5 || AktiveControl.Pos.Height < 5) {
+            if (AktiveControl.get_Pos().Width < 5 || AktiveControl.get_Pos().Height < 5) {
                 return;
             }
             Einstellungen.BildschirmLupe.Stop_Lupe();

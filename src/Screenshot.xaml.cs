@@ -9,21 +9,37 @@ using System.Windows.Media.Animation;
 namespace Sniptool
 {
     /// <summary>
-    /// Interaktionslogik für Quick_Shot_Window.xaml
+    /// Interaktionslogik für Quick_Shot_Window.xaml: the capture bar of the tray and dock modes.
     /// </summary>
-    public partial class Quick_Shot_Window : Window
+    public partial class Tray_Mode_Window : Window
     {
         Point Start_Position;
         Point Last_Position;
         TimeSpan Duration = new TimeSpan(0, 0, 0, 0, 130);
         int Min_Height;
         string ToolTip_StandartText = Einstellungen.Title + " - www.toolvendor.example";
+        bool menu_shown;
+        bool dock_mode;
         //property
 
+        /// <summary>
+        /// The dock bar starts docked at the top centre of the screen.
+        /// </summary>
+        public bool Dock_Mode
+        {
+            get => dock_mode;
+            set
+            {
+                dock_mode = value;
+                Einstellungen.Quick_Start_Dock = value;
+            }
+        }
+
         //Methoden
-        public Quick_Shot_Window()
+        public Tray_Mode_Window()
         {
             InitializeComponent();
+            Set_BackGround(Einstellungen.Theme_BackgroundColor, Einstellungen.ButtonForegroundColor);
             Title = Einstellungen.Title;
             //Window Standardset
             this.Min_Height = 5;
@@ -36,6 +52,11 @@ namespace Sniptool
 
         void Quick_Shot_Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // In tray mode the bar stays hidden until the tray icon or the hotkey asks for it.
+            if (!Dock_Mode && !menu_shown)
+            {
+                Hide();
+            }
             if (!Einstellungen.Quick_Start_Dock)
             {
                 //Set last pos
@@ -204,6 +225,76 @@ namespace Sniptool
         private void BTN_Timer_Select_QUICK_MouseLeave(object sender, MouseEventArgs e)
         {
             lbl_ToolTip.Content = ToolTip_StandartText;
+        }
+
+        /// <summary>
+        /// Shows the bar; a click on the tray icon brings it up beside the tray.
+        /// </summary>
+        public void Show_Menu(bool from_tray)
+        {
+            menu_shown = true;
+            if (IsLoaded && from_tray && !Dock_Mode)
+            {
+                Last_Position = new Point(SystemParameters.PrimaryScreenWidth - (this.Width + 25), SystemParameters.PrimaryScreenHeight - (this.Height + 50));
+                Set_Aktive_Positon();
+            }
+            Show();
+            WindowState = WindowState.Normal;
+            Activate();
+        }
+
+        public void Clear()
+        {
+            this.Loaded -= Quick_Shot_Window_Loaded;
+        }
+
+        private void BTN_CLOSE_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // Closing the bar of the main mode ends the program through the exit timer.
+            e.Handled = true;
+            Close();
+        }
+
+        private void BTN_Rect_Select_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Rectangle_ScreenShot();
+        }
+
+        private void BTN_Free_Select_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Free_ScreenShot();
+        }
+
+        private void BTN_Window_Select_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Window_ScreenShot();
+        }
+
+        private void BTN_Fullscreen_Select_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.FullScreen_ScreenShot();
+        }
+
+        private void BTN_RECORD_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Record_MPEG_ScreenShot();
+        }
+
+        private void BTN_EDITOR_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Set_Aktive_Window_Mode(Windows_Helper.Window_Mode.Editor);
+        }
+
+        private void BTN_OPTIONS_QUICK_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Open_Options();
+            Set_BackGround(Einstellungen.Theme_BackgroundColor, Einstellungen.ButtonForegroundColor);
+            Windows_Helper.Set_Main_StartWindow(Einstellungen.Aktive_MainWindow_Type);
+        }
+
+        private void BTN_OPEN_FOLDER_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Windows_Helper.Open_Sniptool_Folder();
         }
 
         private void lbl_ToolTip_MouseDown(object sender, MouseButtonEventArgs e)

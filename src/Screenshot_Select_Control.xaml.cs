@@ -550,7 +550,7 @@ namespace Sniptool
         {
             int Zorder = 0;
 
-            if (Win32_Helper.IsWindowVisible(window) && !Win32_Helper.IsIconic(window) && Win32_Helper.IsInvisibleWin10BackgroundAppWindow(window))
+            if (Win32_Helper.IsWindowVisible(window) && !Win32_Helper.IsIconic(window) && !Win32_Helper.IsInvisibleWin10BackgroundAppWindow(window))
             {
                 Win32_Helper.GetWindowZOrder(window, out Zorder);
                 Load_Window_Rect(window, Zorder, false);
@@ -591,7 +591,7 @@ namespace Sniptool
                     // Top-level windows use the DWM extended frame bounds rather than
                     // GetWindowRect. This leaves out the invisible resize border that
                     // GetWindowRect includes.
-                    Win32_Helper.DwmGetWindowAttribute(window, Win32_Helper.DwmWindowAttribute.DWMWA_EXTENDED_FRAME_BOUNDS, out rec, 500);
+                    Win32_Helper.DwmGetWindowAttribute(window, Win32_Helper.DwmWindowAttribute.DWMWA_EXTENDED_FRAME_BOUNDS, out rec, System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32_Helper.RECT)));
                 }
 
                 var X = (double)rec.Left;

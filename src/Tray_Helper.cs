@@ -23,7 +23,7 @@ namespace Sniptool
 
             // The icon is read from an application resource. If the pack URI does not resolve,
             // GetResourceStream fails.
-            Stream ico = System.Windows.Application.GetResourceStream(new Uri(@"pack://application:,,,../Editor/Images/sniptool_icon.ico", UriKind.RelativeOrAbsolute)).Stream;
+            Stream ico = System.Windows.Application.GetResourceStream(new Uri(@"pack://application:,,,/Editor/Images/sniptool_icon.ico", UriKind.RelativeOrAbsolute)).Stream;
             _notifyIcon.Icon = new System.Drawing.Icon(ico);
             ico.Dispose();
             ico.Close();

@@ -1162,9 +1162,9 @@ namespace Sniptool
             }
             else
             {
-                // When the .snip file cannot be read, the matching PNG preview is imported as a
-                // single image instead.
-                Add_Image_Control(Edit_Images.Import_Image(Filename.Replace(".snip", ".png")));
+                // When the .snip file cannot be read, the matching PNG preview, one folder above
+                // editor_files, is imported as a single image instead.
+                Add_Image_Control(Edit_Images.Import_Image(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(Filename)), System.IO.Path.GetFileNameWithoutExtension(Filename) + ".png")));
             }
 
             Save_Project = null;

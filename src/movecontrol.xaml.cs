@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Sniptool.Lang;
 
 namespace Sniptool
 {
@@ -76,7 +75,7 @@ namespace Sniptool
 		public Cut_Control Cut_Control;
 	
 		public Size Orig_Rectangle { get; private set; }
-		public Size Cut_Rectangle { get; private set; }
+		public Size Cut_Rectangle { get; set; }
 
 		public Rect Old_Rectangle;
 
