@@ -16,7 +16,7 @@ namespace Sniptool
     /// </summary>
     public partial class Download_FFMPEG_Window : Window
     {
-        string download_file_url = "https://www.torvodor.com/downloads/sniptool/FFMPEG/ffmpeg.zip";
+        string download_file_url = Properties.Settings.Default.FFMPEG_Download_Url;
         string save_download_file = Einstellungen.Sniptool_Folder + "/External/FFMPEG/ffmpeg.zip";
         string extract_file_folder = Einstellungen.Sniptool_Folder + "/External/FFMPEG";
         

@@ -26,7 +26,7 @@ namespace Sniptool
         /// </summary>
         public static Process proc;
         public static event EventHandler Record_Finished;
-        static string FFmpge_File = Einstellungen.Sniptool_Folder + "/External/FFMPEG/FFmpeg.exe";
+        static string FFmpge_File = Einstellungen.Sniptool_Folder + "/External/FFMPEG/ffmpeg.exe";
         public static void OnRecord_Finished(EventArgs e)
         {
             // The sender is null because the class is static.

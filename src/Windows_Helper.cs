@@ -511,13 +511,20 @@ namespace Sniptool
             exit_timer.Stop();
             exit_timer.Interval = new TimeSpan(0, 0, 0, 0, 250);
             exit_timer.Start();
-            exit_timer.Tick += (a, b) =>
+            // The handler is attached once, however often the main mode is set.
+            exit_timer.Tick -= Exit_timer_Tick;
+            exit_timer.Tick += Exit_timer_Tick;
+        }
+
+        private static void Exit_timer_Tick(object sender, EventArgs e)
+        {
+            if (Aktive_Window_Mode == Main_Window_Mode && start_win == null && editor_win == null && tray_win == null && dock_win == null)
             {
-                if (Aktive_Window_Mode == Main_Window_Mode && start_win == null && editor_win == null && tray_win == null && dock_win == null)
-                {
-                    Close_Application();
-                }
-            };
+                // The timer pauses while the close dialog is open, so only one dialog shows.
+                exit_timer.Stop();
+                Close_Application();
+                exit_timer.Start();
+            }
         }
         
         /// <summary>
