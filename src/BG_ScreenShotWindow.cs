@@ -71,7 +71,7 @@ namespace Sniptool
 
             select_control = new Screenshot_Select_Control(type);
             BG_Canvas.Children.Add(select_control);
-            if (Einstellungen.Show_Lupe && !Einstellungen.LiveShot)
+            if (Einstellungen.Show_Lupe)
             {
                 lupe = new BildschirmLupe(10);
                 BG_Canvas.Children.Add(lupe);
