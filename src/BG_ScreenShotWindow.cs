@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -215,11 +214,7 @@ namespace Sniptool
             }
             RenderTargetBitmap bitmap = new RenderTargetBitmap(pixel_width, pixel_height, Win32_Helper.DPI, Win32_Helper.DPI, PixelFormats.Pbgra32);
             bitmap.Render(visual);
-            PngBitmapEncoder encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            MemoryStream ms = new MemoryStream();
-            encoder.Save(ms);
-            return Make_ScreenShot_Helper.To_BitmapImage(ms, pixel_width, pixel_height);
+            return Make_ScreenShot_Helper.To_BitmapImage(bitmap);
         }
 
         public void Clear()

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -70,12 +69,7 @@ namespace Sniptool
                 pixels[i] = Channel(filter, input, 2);
                 pixels[i + 3] = Channel(filter, input, 3);
             }
-            BitmapSource result = BitmapSource.Create(bgra.PixelWidth, bgra.PixelHeight, source.DpiX, source.DpiY, PixelFormats.Bgra32, null, pixels, stride);
-            PngBitmapEncoder encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(result));
-            MemoryStream ms = new MemoryStream();
-            encoder.Save(ms);
-            return Make_ScreenShot_Helper.To_BitmapImage(ms, bgra.PixelWidth, bgra.PixelHeight);
+            return Make_ScreenShot_Helper.To_BitmapImage(BitmapSource.Create(bgra.PixelWidth, bgra.PixelHeight, source.DpiX, source.DpiY, PixelFormats.Bgra32, null, pixels, stride));
         }
 
         private static byte Channel(float[][] filter, float[] input, int column)

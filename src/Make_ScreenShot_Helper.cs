@@ -37,6 +37,18 @@ namespace Sniptool
         }
 
         /// <summary>
+        /// The image as a frozen PNG-backed BitmapImage, at the same pixel size and DPI.
+        /// </summary>
+        public static BitmapImage To_BitmapImage(BitmapSource source)
+        {
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            MemoryStream ms = new MemoryStream();
+            encoder.Save(ms);
+            return To_BitmapImage(ms, source.PixelWidth, source.PixelHeight);
+        }
+
+        /// <summary>
         /// A frozen image decoded at once from a PNG stream, which it keeps as StreamSource.
         /// </summary>
         public static BitmapImage To_BitmapImage(MemoryStream png, int pixel_width, int pixel_height)
