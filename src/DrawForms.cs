@@ -3,8 +3,8 @@
  * translucent rectangle, or ellipse, chosen by AktiveType. Mouse down fixes pos_rect_1, mouse move
  * tracks pos_rect_2 while the left button is held, and every change calls InvalidateVisual so
  * OnRender redraws the current shape with a crosshair. Mouse up calls Finish_DrawTool, which
- * unhooks the mouse handlers so the shape is frozen and records it for undo. After the first
- * render of the finished shape, Clear drops the pens and resets the canvas offset.
+ * unhooks the mouse handlers so the shape is frozen and records it for undo. The finished shape keeps
+ * its pens, so it can be redrawn any number of times.
  */
 using System;
 using System.Collections.Generic;
@@ -51,19 +51,6 @@ namespace Sniptool
 
         }
 
-        /// <summary>
-        /// Runs at the end of OnRender once the shape is finished, so the pens are released only
-        /// after that frame has been drawn with them.
-        /// </summary>
-        private void Clear()
-        {
-           //Drawtool Löschen
-            Background_Pen = null;
-            Stift = null;
-            Background_Color = null;
-            Canvas.SetLeft(this, 0);
-            Canvas.SetTop(this, 0);
-        }
         /// <summary>
         /// Clearing first makes OnRender set it again on the next redraw, while the tool is still
         /// unfinished.
@@ -453,8 +440,6 @@ namespace Sniptool
                 Fadenkreuz_Cursor(drawingContext);               
                 first = true;
             }
-            if (isFinisched)
-                Clear();
         }
     }
 }

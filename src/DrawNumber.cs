@@ -158,17 +158,6 @@ namespace Sniptool
 
         }
 
-        private void Clear()
-        {
-            //Drawtool Löschen
-            
-            Background_Pen = null;
-            Stift = null;
-            Background_Color = null;
-            Canvas.SetLeft(this, 0);
-            Canvas.SetTop(this, 0);
-        }
-
         /// <summary>
         /// The circle's bounds in canvas coordinates, widened by half a pen on each side; e.g.
         /// center (50,50), diameter 20, pen 4 and canvas offset (0,0) give (38,38) and (72,72).
@@ -219,10 +208,7 @@ namespace Sniptool
                 txt.SetFontWeight(FontWeights.Bold);
                 drawingContext.DrawText(txt, new Point((Center_Point.X - txt.Width / 2), (Center_Point.Y - txt.Height / 2)));
             }
-            // Any AktiveType other than Number or FillNumber draws no marker, yet the tool is
-            // still cleared once finished.
-            if (isFinisched)
-                Clear();
+            // Any AktiveType other than Number or FillNumber draws no marker.
         }
     }
 }

@@ -76,15 +76,6 @@ namespace Sniptool
             UndoRedo_Manager.Add_Changes(UndoRedo.Change_Type.Add_DrawTool);
         }
 
-        private void Clear()
-        {
-            Background_Pen = null;
-            Stift = null;
-            Background_Color = null;
-            Canvas.SetLeft(this, 0);
-            Canvas.SetTop(this, 0);
-        }
-
         public override List<Point> getSize()
         {
             double x = Canvas.GetLeft(this);
@@ -123,13 +114,6 @@ namespace Sniptool
             if (!isFinisched)
             {
                 Fadenkreuz_Cursor(drawingContext);
-            }
-
-            if (isFinisched)
-            {
-                // After finishing, the brushes and canvas offset are reset; the image stays
-                // because bg_rect is computed from Center_Point on every render.
-                Clear();
             }
         }
     }

@@ -72,6 +72,13 @@ namespace Sniptool
 
         public DrawType AktiveType { get; set; }
 
+        // Every tool starts at canvas position 0, so Move_All and the exports can offset it.
+        public DrawTools()
+        {
+            Canvas.SetLeft(this, 0);
+            Canvas.SetTop(this, 0);
+        }
+
         /// <summary>
         /// Returns null unless a tool overrides it, so callers must handle null.
         /// </summary>

@@ -115,8 +115,6 @@ namespace Sniptool
                 return null;
             double left = Canvas.GetLeft(this);
             double top = Canvas.GetTop(this);
-            left = double.IsNaN(left) ? 0 : left;
-            top = double.IsNaN(top) ? 0 : top;
             double half = AktiveType == DrawType.Spray ? 1 : Pen_Size / 2;
             Point point1 = new Point(pos.Min(p => p.X) - half + left, pos.Min(p => p.Y) - half + top);
             Point point2 = new Point(pos.Max(p => p.X) + half + left, pos.Max(p => p.Y) + half + top);

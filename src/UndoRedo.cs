@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -45,48 +44,89 @@ namespace Sniptool
         {
             Type = type;
             // The list order of the controls is their Z order.
-            Controls = (Z_Index_Helper.Controls_List ?? new List<MoveControl>()).Select(c => new Changed_Control(c)).ToList();
-            DrawTools = (Z_Index_Helper.DrawTool_List ?? new List<DrawTools>()).Select(d => new Changed_DrawTool(d)).ToList();
+            Controls = new List<Changed_Control>();
+            if (Z_Index_Helper.Controls_List != null)
+            {
+                foreach (MoveControl control in Z_Index_Helper.Controls_List)
+                {
+                    Controls.Add(new Changed_Control(control));
+                }
+            }
+            DrawTools = new List<Changed_DrawTool>();
+            if (Z_Index_Helper.DrawTool_List != null)
+            {
+                foreach (DrawTools tool in Z_Index_Helper.DrawTool_List)
+                {
+                    DrawTools.Add(new Changed_DrawTool(tool));
+                }
+            }
         }
 
         public bool Same_State(UndoRedo other)
         {
-            return Controls.Count == other.Controls.Count && DrawTools.Count == other.DrawTools.Count
-                && Controls.Zip(other.Controls, (a, b) => a.Same_State(b)).All(x => x)
-                && DrawTools.Zip(other.DrawTools, (a, b) => a.DrawTool_ID == b.DrawTool_ID && a.pos_X == b.pos_X && a.pos_Y == b.pos_Y && a.is_Visible == b.is_Visible).All(x => x);
+            if (Controls.Count != other.Controls.Count || DrawTools.Count != other.DrawTools.Count)
+            {
+                return false;
+            }
+            for (int i = 0; i < Controls.Count; i++)
+            {
+                if (!Controls[i].Same_State(other.Controls[i]))
+                {
+                    return false;
+                }
+            }
+            for (int i = 0; i < DrawTools.Count; i++)
+            {
+                Changed_DrawTool a = DrawTools[i];
+                Changed_DrawTool b = other.DrawTools[i];
+                if (a.DrawTool_ID != b.DrawTool_ID || a.pos_X != b.pos_X || a.pos_Y != b.pos_Y || a.is_Visible != b.is_Visible)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
         /// Puts every recorded object back into its recorded state. Objects added after this
-        /// state was recorded are left as they are.
+        /// state was recorded are left as they are. The editor then rebuilds the pixel, blur and
+        /// overlay areas from what now lies under them.
         /// </summary>
         public void Restore()
         {
             foreach (DrawTools tool in Z_Index_Helper.DrawTool_List)
             {
-                Changed_DrawTool state = DrawTools.FirstOrDefault(d => d.DrawTool_ID == tool.DrawTool_ID);
-                if (state != null)
+                foreach (Changed_DrawTool state in DrawTools)
                 {
-                    tool.Update_Position(state.pos_X, state.pos_Y);
-                    tool.Show_DrawTool(state.is_Visible);
+                    if (state.DrawTool_ID == tool.DrawTool_ID)
+                    {
+                        tool.Update_Position(state.pos_X, state.pos_Y);
+                        tool.Show_DrawTool(state.is_Visible);
+                        break;
+                    }
                 }
             }
             List<MoveControl> controls = Z_Index_Helper.Controls_List;
+            // Recorded controls take their recorded order; later ones keep their place at the top.
+            List<MoveControl> ordered = new List<MoveControl>();
             foreach (Changed_Control state in Controls)
             {
                 state.Restore();
+                if (controls.Contains(state.Control))
+                {
+                    ordered.Add(state.Control);
+                }
             }
-            // Recorded controls take their recorded order; later ones keep their place at the top.
-            List<MoveControl> ordered = Controls.Select(c => c.Control).Where(controls.Contains).ToList();
-            ordered.AddRange(controls.Where(c => !ordered.Contains(c)));
+            foreach (MoveControl control in controls)
+            {
+                if (!ordered.Contains(control))
+                {
+                    ordered.Add(control);
+                }
+            }
             controls.Clear();
             controls.AddRange(ordered);
             Z_Index_Helper.Sort_MoveControl_Index();
-            // The pixel, blur and overlay areas show what lies under them, which may have changed.
-            foreach (MoveControl control in controls.Where(c => c.is_Visible && (c.Pixel_Control || c.Blur_Control || c.Overlay_Control)))
-            {
-                control.Set_Pixel_Blur_Scale_Value(control.Pixel_Blur_Scale);
-            }
         }
     }
 
@@ -139,7 +179,7 @@ namespace Sniptool
         {
             return Control == other.Control && point_1 == other.point_1 && point_2 == other.point_2
                 && left_arrow == other.left_arrow && top_arrow == other.top_arrow && right_arrow == other.right_arrow && bottom_arrow == other.bottom_arrow
-                && is_Visible == other.is_Visible && source == other.source && edit_image == other.edit_image && cut_rectangle == other.cut_rectangle
+                && is_Visible == other.is_Visible && (!Control.Image_Control || source == other.source) && edit_image == other.edit_image && cut_rectangle == other.cut_rectangle
                 && filter == other.filter && shadow == other.shadow && glow == other.glow && transparent == other.transparent
                 && comment == other.comment && text == other.text && font?.Source == other.font?.Source && font_size == other.font_size
                 && alignment == other.alignment && text_background?.ToString() == other.text_background?.ToString()

@@ -437,12 +437,16 @@ namespace Sniptool
         {
             ZeichnenBeenden();
             UndoRedo_Manager.Undo();
+            Update_PixelBlur_Visible();
+            Update_PixelBlur_UpdateImage();
         }
 
         private void REDO()
         {
             ZeichnenBeenden();
             UndoRedo_Manager.Redo();
+            Update_PixelBlur_Visible();
+            Update_PixelBlur_UpdateImage();
         }
 
         /// <summary>
@@ -852,7 +856,10 @@ namespace Sniptool
             if (Aktive_Control == null && !Aktive_Control.Text_Control)
                 return;
 
-            Aktive_Control.Set_Pixel_Blur_Scale_Value(Pixel_Optionen_Control.Scale);
+            // The area is rebuilt without its frame and the draw tools, as when it is added.
+            Aktive_Control.Pixel_Blur_Scale = Pixel_Optionen_Control.Scale;
+            Update_PixelBlur_Visible();
+            Update_PixelBlur_UpdateImage();
             UndoRedo_Manager.Add_Changes(UndoRedo.Change_Type.Change_Pixel_Options);
         }
         /// <summary>
