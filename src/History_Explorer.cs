@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
 
 namespace Sniptool
 {
@@ -31,7 +33,16 @@ namespace Sniptool
             }
             foreach (string preview in Directory.GetFiles(History_Path, "*.png").OrderByDescending(File.GetLastWriteTime))
             {
-                Sticker_Item item = new Sticker_Item(preview) { Width = 180, Height = 140, Margin = new Thickness(5) };
+                // Read fully into memory, so the preview file is free to be overwritten when the
+                // loaded project is saved again.
+                BitmapImage img = new BitmapImage();
+                img.BeginInit();
+                img.CacheOption = BitmapCacheOption.OnLoad;
+                img.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                img.DecodePixelWidth = 180;
+                img.UriSource = new Uri(preview, UriKind.Absolute);
+                img.EndInit();
+                Image item = new Image() { Source = img, Width = 180, Height = 140, Margin = new Thickness(5), Cursor = Cursors.Hand };
                 item.MouseDown += (a, b) =>
                 {
                     Load_Source = Path.Combine(History_Path, "editor_files", Path.GetFileNameWithoutExtension(preview) + ".snip");
@@ -43,10 +54,6 @@ namespace Sniptool
 
         public void Clear()
         {
-            foreach (Sticker_Item item in Image_Panel.Children)
-            {
-                item.Clear();
-            }
             Image_Panel.Children.Clear();
         }
     }

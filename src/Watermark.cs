@@ -201,6 +201,9 @@ namespace Sniptool
                 // The value is stored as a fraction, so 0.4 returns to the slider as 40.
                 slider_Opacity.Value = _load.Opacity * 100;
                 slider_Margin.Value = _load.Margin;
+                // A saved value equal to a slider's start value raises no change event.
+                Aktive_Item.Set_Size(_load.Size);
+                Aktive_Item.Set_Opacity(_load.Opacity);
 
 
                 // Border
@@ -211,6 +214,7 @@ namespace Sniptool
                 Aktive_Item.Set_Border_Color(_load.Border_Color.ToString());
 
                 this.txt_Text.Text = _load.Text;
+                Aktive_Item.Set_Text(_load.Text);
                 // The saved image bytes go straight to the preview item. The filename label stays
                 // at its placeholder because the path is not saved.
                 Aktive_Item.Set_Image(_load.Image_Source);

@@ -1230,6 +1230,7 @@ namespace Sniptool
                 Aktive_Control.Update_Position();
 
                 Aktive_Control.Add_Effect();
+                Aktive_Control.Set_Transparent();
 
             }
             else
