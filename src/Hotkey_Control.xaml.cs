@@ -106,6 +106,8 @@ namespace Sniptool
                 // The first key released completes the entry. For example, Ctrl down stores Ctrl,
                 // F2 down leaves it, and F2 up stores F2 and shows "Ctrl + F2".
                 Key_Normal = RealKey(e);
+                // A newly recorded key turns a deactivated hotkey on again.
+                is_enabled = true;
                 Update_Anzeige();
                 Check_Eingabe_HotKey();
                 Set_Activate(false);

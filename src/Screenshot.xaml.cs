@@ -208,6 +208,8 @@ namespace Sniptool
 
         private void BTN_MINIMIZE_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            // Handled, so the click does not reach Move_Grid_MouseDown, which restores the bar.
+            e.Handled = true;
             WindowState = WindowState.Minimized;
         }
 
@@ -235,6 +237,9 @@ namespace Sniptool
             menu_shown = true;
             if (IsLoaded && from_tray && !Dock_Mode)
             {
+                // A bar docked before is held at its docked height; beside the tray it opens whole.
+                BeginAnimation(HeightProperty, null);
+                Height = Einstellungen.QuickStartSize.Height;
                 Last_Position = new Point(SystemParameters.PrimaryScreenWidth - (this.Width + 25), SystemParameters.PrimaryScreenHeight - (this.Height + 50));
                 Set_Aktive_Positon();
             }

@@ -439,10 +439,15 @@ namespace Sniptool
                     Open_Record_Window(screen_win.Screenshot_RECTANGLE, Aktive_Record_Type);
                 }
             }
-            // Tray mode has no visible main window to bring back, so Aktive_Window stays hidden.
+            // Tray mode has no visible main window to bring back, so Aktive_Window stays hidden;
+            // it is hidden through WPF as well, so the next Show brings the bar back.
             if (Aktive_Window_Mode != Window_Mode.Tray_Window)
             {
                 Win32_Helper.Show_Window(true, Aktive_Window);
+            }
+            else if (Aktive_Window != null)
+            {
+                Aktive_Window.Hide();
             }
             // start_timer is created on every Start_ScreenShot call, even for full screen where it
             // is never started, so it is not null here. The handler is detached because each
