@@ -35,13 +35,7 @@ namespace Sniptool
             {
                 // Read fully into memory, so the preview file is free to be overwritten when the
                 // loaded project is saved again.
-                BitmapImage img = new BitmapImage();
-                img.BeginInit();
-                img.CacheOption = BitmapCacheOption.OnLoad;
-                img.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                img.DecodePixelWidth = 180;
-                img.UriSource = new Uri(preview, UriKind.Absolute);
-                img.EndInit();
+                BitmapImage img = Make_ScreenShot_Helper.To_BitmapImage(new MemoryStream(File.ReadAllBytes(preview)), 180, 0);
                 Image item = new Image() { Source = img, Width = 180, Height = 140, Margin = new Thickness(5), Cursor = Cursors.Hand };
                 item.MouseDown += (a, b) =>
                 {
