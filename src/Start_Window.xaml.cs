@@ -98,10 +98,10 @@ namespace Sniptool
                 Left = (int)newWindowPos.X;
                 Top = (int)newWindowPos.Y;
             }
-            // Re-measures and re-arranges at the new position so the layout matches the moved
-            // window straight away.
+            // Re-measures and re-arranges at the window's size so the layout matches straight away.
+            // A window is the root of its own layout, so it is arranged at 0,0, not at Left,Top.
             Measure(RenderSize);
-            Arrange(new Rect((int)Left, (int)Top, (int)Width, (int)Height));
+            Arrange(new Rect(0, 0, (int)Width, (int)Height));
         }
 
         #endregion Konstruktor und Destructor

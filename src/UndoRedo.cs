@@ -62,15 +62,35 @@ namespace Sniptool
             }
         }
 
+        /// <summary>
+        /// Whether other, recorded later, looks the same. Objects that only other holds and that
+        /// are hidden, as an undo past their add leaves them, count as unchanged.
+        /// </summary>
         public bool Same_State(UndoRedo other)
         {
-            if (Controls.Count != other.Controls.Count || DrawTools.Count != other.DrawTools.Count)
+            List<Changed_Control> other_controls = new List<Changed_Control>();
+            foreach (Changed_Control state in other.Controls)
+            {
+                if (state.is_Visible || Holds(state.Control))
+                {
+                    other_controls.Add(state);
+                }
+            }
+            List<Changed_DrawTool> other_tools = new List<Changed_DrawTool>();
+            foreach (Changed_DrawTool state in other.DrawTools)
+            {
+                if (state.is_Visible || Holds(state.DrawTool_ID))
+                {
+                    other_tools.Add(state);
+                }
+            }
+            if (Controls.Count != other_controls.Count || DrawTools.Count != other_tools.Count)
             {
                 return false;
             }
             for (int i = 0; i < Controls.Count; i++)
             {
-                if (!Controls[i].Same_State(other.Controls[i]))
+                if (!Controls[i].Same_State(other_controls[i]))
                 {
                     return false;
                 }
@@ -78,13 +98,37 @@ namespace Sniptool
             for (int i = 0; i < DrawTools.Count; i++)
             {
                 Changed_DrawTool a = DrawTools[i];
-                Changed_DrawTool b = other.DrawTools[i];
+                Changed_DrawTool b = other_tools[i];
                 if (a.DrawTool_ID != b.DrawTool_ID || a.pos_X != b.pos_X || a.pos_Y != b.pos_Y || a.is_Visible != b.is_Visible)
                 {
                     return false;
                 }
             }
             return true;
+        }
+
+        private bool Holds(MoveControl control)
+        {
+            foreach (Changed_Control state in Controls)
+            {
+                if (state.Control == control)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool Holds(int drawTool_ID)
+        {
+            foreach (Changed_DrawTool state in DrawTools)
+            {
+                if (state.DrawTool_ID == drawTool_ID)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -137,7 +181,8 @@ namespace Sniptool
     {
         public MoveControl Control { get; }
         private readonly Point point_1, point_2, left_arrow, top_arrow, right_arrow, bottom_arrow;
-        private readonly bool is_Visible, filter, shadow, glow;
+        public readonly bool is_Visible;
+        private readonly bool filter, shadow, glow;
         private readonly ImageSource source;
         private readonly System.Windows.Media.Imaging.BitmapImage edit_image;
         private readonly Size cut_rectangle;
@@ -242,8 +287,10 @@ namespace Sniptool
         public static void Add_Changes(UndoRedo.Change_Type type)
         {
             UndoRedo step = new UndoRedo(type);
-            // A change that changed nothing (a click without a move, say) is no step.
-            if (aktive_step >= 0 && steps[aktive_step].Same_State(step))
+            // A change that changed nothing (a click without a move, say) is no step. A
+            // First_Insert always is one: its new object is hidden, and only it hides the object
+            // again on undo.
+            if (aktive_step >= 0 && type != UndoRedo.Change_Type.First_Insert && steps[aktive_step].Same_State(step))
             {
                 return;
             }

@@ -1190,6 +1190,8 @@ namespace Sniptool
 
             Aktive_Control.is_Visible = false;
             Aktive_Control.Show_Control(Aktive_Control.is_Visible);
+            Update_PixelBlur_Visible();
+            Update_PixelBlur_UpdateImage();
             UndoRedo_Manager.Add_Changes(UndoRedo.Change_Type.Remove_Control);
             Z_Index_Helper.Sort_MoveControl_Index();
             MoveControl_Alle_Zurücksetzen();
@@ -1264,6 +1266,20 @@ namespace Sniptool
                 Aktive_Control.Update_Position();
             }
 
+            if(Win_Sticker_Explorer != null)
+            {
+
+                // Stickers from the "Watermark" category are placed at 20% opacity, before the steps
+                // below record the control.
+                if (Win_Sticker_Explorer.Aktive_Kategorie.Kategorie_Name == "Watermark")
+                {
+                    Aktive_Control.Transparent = 0.2;
+                    Aktive_Control.Set_Transparent();
+
+                }
+
+            }
+
             // The undo manager records the control hidden as its first insert, then its position,
             // then shown. Undoing the add therefore returns it to the hidden state instead of
             // leaving a stray entry.
@@ -1280,19 +1296,6 @@ namespace Sniptool
             {
 
             });
-
-            if(Win_Sticker_Explorer != null)
-            {
-
-                // Stickers from the "Watermark" category are placed at 20% opacity.
-                if (Win_Sticker_Explorer.Aktive_Kategorie.Kategorie_Name == "Watermark")
-                {
-                    Aktive_Control.Transparent = 0.2;
-                    Aktive_Control.Set_Transparent();
-
-                }
-
-            }
 
             // After a copy area, the control stays active so Add_Copy_Control can select it right
             // away. Otherwise nothing is left selected.
