@@ -58,6 +58,7 @@ namespace Sniptool
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add((BitmapFrame.Create(targetScreenshotBM)));
                 encoder.Save(ms);
+                ms.Position = 0;
                 BitmapImage newimg = new BitmapImage();
                 newimg.BeginInit();
                 // OnLoad lets the stream be closed right after EndInit without losing the decoded

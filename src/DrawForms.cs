@@ -337,6 +337,7 @@ namespace Sniptool
             // full opacity.
             drawingContext.PushOpacity(0.15);
             drawingContext.DrawRectangle(Stift.Brush, null, new Rect(pos_rect_1, pos_rect_2));
+            drawingContext.Pop();
             Rect rect_1 = new Rect(pos_rect_1, pos_rect_2);
 
             double pensize = Pen_Size / 2;
@@ -344,7 +345,6 @@ namespace Sniptool
             // inset width and height below stay positive.
             if (rect_1.Width > Stift.Thickness && rect_1.Height > Stift.Thickness)
             {
-                drawingContext.Pop();
                 // The rectangle is inset by half a pen on each side so that the centered stroke
                 // stays inside the dragged area, e.g. a 100 by 60 drag with pen 4 gives a 96 by 56
                 // rectangle starting 2 units in.

@@ -75,6 +75,7 @@ namespace Sniptool
                 Frames = { BitmapFrame.Create(tgt) }
             };
             encoder.Save(stream);
+            stream.Position = 0;
             // OnLoad decodes the whole stream during EndInit, so the stream can be closed right
             // after. Freeze lets the result be used from other threads.
             BitmapImage bitmapImage = new BitmapImage();
@@ -101,6 +102,7 @@ namespace Sniptool
                 Frames = { BitmapFrame.Create(image) }
             };
             encoder.Save(stream);
+            stream.Position = 0;
 
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
@@ -150,6 +152,7 @@ namespace Sniptool
             encoder.Frames.Add(BitmapFrame.Create(tb));
             MemoryStream stream = new MemoryStream();
             encoder.Save(stream);
+            stream.Position = 0;
 
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
@@ -199,6 +202,7 @@ namespace Sniptool
 
 
             temp_bit.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+            memoryStream.Position = 0;
 
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
@@ -249,6 +253,9 @@ namespace Sniptool
 
         private void Eingabe_Control_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            // Only the release of a left-button drag that started here finishes an area.
+            if (e.ChangedButton != System.Windows.Input.MouseButton.Left || move == false)
+                return;
             move = false;
             InvalidateVisual();
             pos_2 = e.GetPosition(this);

@@ -141,9 +141,9 @@ namespace Sniptool
 
         private void Check_Eingabe()
         {
-            // Zero or anything above 2000 in either box disables the OK button and dims it to 0.3
-            // opacity.
-            if(New_Width == 0 || New_Width > 2000 || New_Height == 0 || New_Height > 2000)
+            // Zero or less, or anything above 2000, in either box disables the OK button and dims
+            // it to 0.3 opacity.
+            if(New_Width <= 0 || New_Width > 2000 || New_Height <= 0 || New_Height > 2000)
             {
                 BTN_RESIZE_OK.IsEnabled = false;
                 BTN_RESIZE_OK.Opacity = 0.3;

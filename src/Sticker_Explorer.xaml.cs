@@ -122,6 +122,15 @@ namespace Sniptool
             if (box_Size.Items.Count > 0)
             {
                 Image_Size = (int)box_Size.SelectedItem;
+                // The choice is kept per kind, so switching category and back restores it.
+                if (Aktive_Kategorie.Kategorie_Name == "Watermark")
+                {
+                    Last_Watermark_Size = box_Size.SelectedIndex;
+                }
+                else
+                {
+                    Last_Sticker_Size = box_Size.SelectedIndex;
+                }
 
                 Update_Image_Grid();
             }
@@ -163,13 +172,14 @@ namespace Sniptool
         private void LoadImages(string path)
         {
 
+            // Old items lose their mouse handler before the list is refilled, so discarded
+            // tiles do not keep calling back into this window. A missing folder leaves the list
+            // empty.
+            Clear_Aktive_Items();
+
             if (Directory.Exists(path))
             {
                 string[] filePaths = Directory.GetFiles(path);
-
-                // Old items lose their mouse handler before the list is refilled, so discarded
-                // tiles do not keep calling back into this window.
-                Clear_Aktive_Items();
 
 
                 for (int i = 0; i < filePaths.Length; i++)
@@ -357,7 +367,8 @@ namespace Sniptool
                 };
 
 
-                op.ShowDialog();
+                if (op.ShowDialog() != true)
+                    return;
                 string file = op.FileName;
 
                 BitmapImage img = new BitmapImage();
@@ -389,10 +400,9 @@ namespace Sniptool
                 Set_Aktive_Kategorie(Aktive_Kategorie);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
-                
+                MessageBox.Show(ex.Message);
             }
 
         }

@@ -124,7 +124,9 @@ namespace Sniptool
         private void Btn_Background_Color_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             System.Windows.Forms.ColorDialog _dlg = new System.Windows.Forms.ColorDialog();
-            _dlg.ShowDialog();
+            // Cancel keeps the current colour.
+            if (_dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
 
             Brush BB = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
             btn_Background_Color.Fill = BB;
@@ -136,7 +138,9 @@ namespace Sniptool
         private void Btn_Font_Color_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             System.Windows.Forms.ColorDialog _dlg = new System.Windows.Forms.ColorDialog();
-            _dlg.ShowDialog();
+            // Cancel keeps the current colour.
+            if (_dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
 
             Brush BB = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
             btn_Font_Color.Fill = BB;
@@ -274,15 +278,16 @@ namespace Sniptool
         private void Btn_Add_Image_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog _dialog = new System.Windows.Forms.OpenFileDialog();
-            // Cancelling leaves FileName empty. Opening the stream then throws, and the empty
-            // catch below swallows the exception.
+            // Cancelling changes nothing; a file that cannot be read is reported.
             _dialog.Filter = "Image files (*.*)|*.png; *.jpg; *.gif; *.bmp; *.tiff; ";
-            _dialog.ShowDialog();
+            if (_dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
             string Path = _dialog.FileName;
 
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(Path, FileMode.Open);
+                fs = new FileStream(Path, FileMode.Open, FileAccess.Read);
                 BitmapImage Logo_Image = new BitmapImage();
                 Logo_Image.BeginInit();
                 // OnLoad decodes the whole image during EndInit, which is why the file stream can
@@ -318,8 +323,14 @@ namespace Sniptool
                 memStream = null;
                 Logo_Image = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (fs != null)
+                    fs.Dispose();
             }
         }
 

@@ -306,9 +306,8 @@ namespace Sniptool
             png.Frames.Add(BitmapFrame.Create(render_bmp));
             png.Save(ms);
 
+            // The bitmap reads from ms, so the stream stays open until the crop is drawn.
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ms);
-            ms.Dispose();
-            ms.Close();
 
             // The crop rectangle is scaled to the same device pixels and truncated to whole
             // pixels. With DPI_Up_Scale 1.5, LEFT_Pos 100 and a crop 201 wide, x is 150 and width
@@ -330,9 +329,13 @@ namespace Sniptool
                 g.DrawImage(bmp, new System.Drawing.Rectangle(0, 0, width, height),
                                  x, y, width, height, System.Drawing.GraphicsUnit.Pixel);
             }
+            bmp.Dispose();
+            ms.Dispose();
+            ms.Close();
             
             ms = new MemoryStream();
             cutBMP.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
             BitmapImage cutImg = new BitmapImage();
             cutImg.BeginInit();
             // OnLoad decodes the whole stream during EndInit, which is why the stream can be
@@ -346,7 +349,6 @@ namespace Sniptool
             ms.Dispose();
             ms = null;
             cutBMP.Dispose();
-            bmp.Dispose();
 
 
             // Returns a new Image element rather than reusing the caller's.

@@ -237,6 +237,12 @@ namespace Sniptool
             // shown.
             ZeichnenBeenden();
 
+            // The export frame shown by Ctrl+C and Ctrl+S hides again once its flash has ended.
+            Save_Rect.ChangeCompleted += new EventHandler(delegate
+            {
+                ShowPreviewSave(false);
+            });
+
             UndoRedo_Manager.Undo_Button = Menu_Control.BTN_UNDO;
             UndoRedo_Manager.Redo_Button = Menu_Control.BTN_REDO;
 
@@ -253,6 +259,36 @@ namespace Sniptool
             change_timer = new DispatcherTimer();
             // Ticks every 20 ms while a resize or state change is waiting to be re-centred.
             change_timer.Interval = new TimeSpan(0, 0, 0, 0, 20);
+            // Attached once here; Editor_Window_LayoutUpdated only starts the timer.
+            change_timer.Tick += new EventHandler(delegate
+            {
+                if (Size_Changed)
+                {
+                    // Virtual key 1 is the left mouse button. A non-zero high byte of the
+                    // returned short means the button is still held. Re-centring waits until
+                    // the user releases the mouse after a drag-resize, so content does not
+                    // jump while the window is still being sized.
+                    short state = Win32_Helper.GetAsyncKeyState(1); // MOUSEEVENT
+                    if (BitConverter.GetBytes(state)[1] == 0)
+                    {
+                        Move_To_CenterScreen();
+                        Size_Changed = false;
+                        State_Changed = false;
+                        change_timer.Stop();
+                        change_timer.IsEnabled = false;
+                    }
+                }
+                // A maximize, minimize or restore re-centres at once, with no wait for the
+                // mouse.
+                if (State_Changed)
+                {
+                    Move_To_CenterScreen();
+                    State_Changed = false;
+                    Size_Changed = false;
+                    change_timer.Stop();
+                    change_timer.IsEnabled = false;
+                }
+            });
 
             DpiChanged += new DpiChangedEventHandler(delegate
             {
@@ -271,35 +307,6 @@ namespace Sniptool
             {
                 change_timer.Start();
                 change_timer.IsEnabled = true;
-                change_timer.Tick += new EventHandler(delegate
-                {
-                    if (Size_Changed)
-                    {
-                        // Virtual key 1 is the left mouse button. A non-zero high byte of the
-                        // returned short means the button is still held. Re-centring waits until
-                        // the user releases the mouse after a drag-resize, so content does not
-                        // jump while the window is still being sized.
-                        short state = Win32_Helper.GetAsyncKeyState(1); // MOUSEEVENT
-                        if (BitConverter.GetBytes(state)[1] == 0)
-                        {
-                            Move_To_CenterScreen();
-                            Size_Changed = false;
-                            State_Changed = false;
-                            change_timer.Stop();
-                            change_timer.IsEnabled = false;
-                        }
-                    }
-                    // A maximize, minimize or restore re-centres at once, with no wait for the
-                    // mouse.
-                    if (State_Changed)
-                    {
-                        Move_To_CenterScreen();
-                        State_Changed = false;
-                        Size_Changed = false;
-                        change_timer.Stop();
-                        change_timer.IsEnabled = false;
-                    }
-                });
             }
 
         }
@@ -841,7 +848,7 @@ namespace Sniptool
         /// </summary>
         private void TextOptionen_OptionChanged(object sender, EventArgs e)
         {
-            if (Aktive_Control == null && !Aktive_Control.Text_Control)
+            if (Aktive_Control == null || !Aktive_Control.Text_Control)
                 return;
 
             Aktive_Control.Set_Font(Text_Optionen_Control.Aktive_Font);
@@ -853,7 +860,7 @@ namespace Sniptool
         }
         private void Pixel_Optionen_Control_OptionChanged(object sender, EventArgs e)
         {
-            if (Aktive_Control == null && !Aktive_Control.Text_Control)
+            if (Aktive_Control == null)
                 return;
 
             // The area is rebuilt without its frame and the draw tools, as when it is added.
@@ -868,7 +875,7 @@ namespace Sniptool
         /// </summary>
         private void Slider_Scale_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (Aktive_Control == null && !Aktive_Control.Text_Control)
+            if (Aktive_Control == null)
                 return;
 
             Aktive_Control.AktiveImage.Source = null;
@@ -903,6 +910,8 @@ namespace Sniptool
                         bitmap.SetResolution(Win32_Helper.DPI, Win32_Helper.DPI);
                         MemoryStream memStreamContainer = new MemoryStream();
                         bitmap.Save(memStreamContainer, System.Drawing.Imaging.ImageFormat.Png);
+                        bitmap.Dispose();
+                        memStreamContainer.Position = 0;
 
                         BitmapImage image = new BitmapImage();
                         image.BeginInit();
@@ -936,10 +945,7 @@ namespace Sniptool
                     ZeichnenBeenden();
                     ShowPreviewSave(true);
                     Save_Rect.Start_Animation();
-                    Save_Rect.ChangeCompleted += new EventHandler(delegate
-                    {
-                        ShowPreviewSave(false);
-                    }); Save_To_ClipBoard();
+                    Save_To_ClipBoard();
                 }
             }
 
@@ -989,10 +995,6 @@ namespace Sniptool
                 {
                     ShowPreviewSave(true);
                     Save_Rect.Start_Animation();
-                    Save_Rect.ChangeCompleted += new EventHandler(delegate
-                    {
-                        ShowPreviewSave(false);
-                    });
                     Save_Project();
                 }
             }
@@ -1099,11 +1101,14 @@ namespace Sniptool
 
             Save_Final_Image();
 
-            // Save_Final_Image catches its own errors, so _saveBitmap can be null here if
-            // rendering failed.
-            _saveBitmap.Save(Path + @"/" + Save_Path + ".png", System.Drawing.Imaging.ImageFormat.Png);
-            _saveBitmap.Dispose();
-            _saveBitmap = null;
+            // Save_Final_Image catches its own errors, so _saveBitmap is null here if rendering
+            // failed; the project is then kept without its preview.
+            if (_saveBitmap != null)
+            {
+                _saveBitmap.Save(Path + @"/" + Save_Path + ".png", System.Drawing.Imaging.ImageFormat.Png);
+                _saveBitmap.Dispose();
+                _saveBitmap = null;
+            }
 
             Einstellungen.Loadet_Path = Save_Path;
         }
@@ -1321,6 +1326,8 @@ namespace Sniptool
 
                     BG_Grid.Children.Remove(DrawTools_List[i]);
                     DrawTools_List.Remove(DrawTools_List[i]);
+                    // The next tool has moved down to index i.
+                    i--;
 
                 }
 
@@ -1438,6 +1445,12 @@ namespace Sniptool
         /// </summary>
         private void Save_Final_Image()
         {
+            // The previous render is released first, so a failed render leaves null behind.
+            if (_saveBitmap != null)
+            {
+                _saveBitmap.Dispose();
+                _saveBitmap = null;
+            }
 
             try
             {
@@ -1490,7 +1503,11 @@ namespace Sniptool
 
                 MemoryStream memoryStream = new MemoryStream();
                 pngImage.Save(memoryStream);
-                _saveBitmap = new Bitmap(memoryStream);
+                // A copy, because a bitmap read from a stream needs that stream for its lifetime.
+                using (Bitmap rendered = new Bitmap(memoryStream))
+                {
+                    _saveBitmap = new Bitmap(rendered);
+                }
 
                 memoryStream.Close();
                 memoryStream.Dispose();
@@ -2704,6 +2721,8 @@ namespace Sniptool
             ZeichnenBeenden();
             if (Finish_Image_Size == new Rect(0, 0, 0, 0)) return;
             Save_Final_Image();
+            if (_saveBitmap == null)
+                return;
             Save_Image_Helper.ShareImage(_saveBitmap, null, this);
         }
 

@@ -867,12 +867,9 @@ namespace Sniptool
 			encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
 			encoder.Save(ms);
 			// The rendered frame goes through a PNG stream into a System.Drawing bitmap because
-			// GetPixel and SetPixel are only available on that type.
+			// GetPixel and SetPixel are only available on that type. The bitmap reads from ms, so
+			// the stream stays open until the bitmap is disposed.
 			System.Drawing.Bitmap Sector = new System.Drawing.Bitmap(ms);
-			
-			ms.Dispose();
-			ms.Close();
-			ms = null;
 	
 			#region Pixelate
 
@@ -955,6 +952,7 @@ namespace Sniptool
 
 			MemoryStream stream = new MemoryStream();
 			Sector.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+			stream.Position = 0;
 
 			BitmapImage bitmap = new BitmapImage();
 			bitmap.BeginInit();
@@ -988,6 +986,9 @@ namespace Sniptool
 
 			Sector.Dispose();
 			Sector = null;
+			ms.Dispose();
+			ms.Close();
+			ms = null;
 			bitmap = null;
 		}
 

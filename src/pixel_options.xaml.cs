@@ -52,5 +52,11 @@ namespace Sniptool {
             // get one change per drag. The event arguments are null.
             OptionChanged?.Invoke(this, null);  
         }
+
+        private void Slider_Scale_KeyUp(object sender, KeyEventArgs e) {
+            // The arrow keys change the value without the mouse, so the release of a key is one
+            // change as well.
+            OptionChanged?.Invoke(this, null);
+        }
     }
 }
