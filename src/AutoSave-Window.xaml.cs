@@ -211,6 +211,7 @@ namespace Sniptool
         private void Start_Close()
         {
             stop_close = false;
+            seconds_to_close = 0;
             // Removing before adding keeps exactly one Tick handler, even though this runs on
             // every MouseLeave.
             this.timer.Tick -= this.Timer_Tick;

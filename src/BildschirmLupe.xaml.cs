@@ -39,6 +39,7 @@ namespace Sniptool
         private MemoryStream ms;
         private Bitmap BG_Screen;
         private DispatcherTimer timer = new DispatcherTimer();
+        private readonly object Frame_Lock = new object();
 
         public BildschirmLupe(int PixelSize)
         {
@@ -120,23 +121,32 @@ namespace Sniptool
         {
             // The WPF image is re-encoded as PNG so that GDI+ can read it as a Bitmap, since the
             // pixel grid is built with System.Drawing.
-            using (ms = new MemoryStream())
+            // The frame lock keeps a running worker off BG_Screen and the shared stream field
+            // while they are replaced.
+            lock (Frame_Lock)
             {
-                PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add((BitmapFrame.Create(bg_image)));
-                encoder.Save(ms);
+                using (ms = new MemoryStream())
+                {
+                    PngBitmapEncoder encoder = new PngBitmapEncoder();
+                    encoder.Frames.Add((BitmapFrame.Create(bg_image)));
+                    encoder.Save(ms);
 
 
-                encoder.Frames.Clear();
-                // The caller's stream is disposed here, so bg_image cannot be decoded again after
-                // this call.
-                bg_image.StreamSource.Dispose();
-                bg_image = null;
+                    encoder.Frames.Clear();
+                    // The caller's stream is disposed here, so bg_image cannot be decoded again after
+                    // this call.
+                    bg_image.StreamSource.Dispose();
+                    bg_image = null;
 
-                BG_Screen = new Bitmap(ms);
-                ms.Flush();
-                ms.Close();
-                ms.Dispose();
+                    // A copy, because the worker draws BG_Screen long after this stream is closed.
+                    using (Bitmap decoded = new Bitmap(ms))
+                    {
+                        BG_Screen = new Bitmap(decoded);
+                    }
+                    ms.Flush();
+                    ms.Close();
+                    ms.Dispose();
+                }
             }
 
 
@@ -157,9 +167,10 @@ namespace Sniptool
             Visibility = Visibility.Hidden;
             InvalidateVisual();
             // Is_Working must be set before the worker starts, because Work_DoWork runs its loop
-            // only while it is true.
+            // only while it is true. After Stop_Lupe the worker is still running and goes on.
             Is_Working = true;
-            work.RunWorkerAsync();
+            if (!work.IsBusy)
+                work.RunWorkerAsync();
             timer.Start();
             timer.IsEnabled = true;
         }
@@ -179,8 +190,12 @@ namespace Sniptool
             timer.Tick -= timer_Tick;
             timer = null;
 
-            // Setting Is_Working to false is what actually ends the worker loop in Work_DoWork.
-            Is_Working = false;
+            // Setting Is_Working to false is what actually ends the worker loop in Work_DoWork. It
+            // is set under the frame lock, so no frame is being drawn when the bitmaps go below.
+            lock (Frame_Lock)
+            {
+                Is_Working = false;
+            }
             work.CancelAsync();
 
             work.DoWork -= Work_DoWork;
@@ -223,7 +238,11 @@ namespace Sniptool
         {
             while (Is_Working)
             {
-                Generate_Zoom_Image();
+                lock (Frame_Lock)
+                {
+                    if (Is_Working)
+                        Generate_Zoom_Image();
+                }
                 System.Threading.Thread.Sleep(delay);
             }
             if (!Is_Working)

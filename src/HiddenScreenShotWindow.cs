@@ -57,24 +57,26 @@ namespace Sniptool
 		{
 			if(Einstellungen.Show_Lupe)
 			{
+				// SetCursorPos takes screen pixels, not this window's units.
+				Point screen = PointToScreen(Mouse.GetPosition(this));
 				if(e.Key == Key.Left)
 				{
-					Declarations.SetCursorPos((int)Mouse.GetPosition(this).X -1, (int)Mouse.GetPosition(this).Y);
+					Declarations.SetCursorPos((int)screen.X -1, (int)screen.Y);
 				}
 
 				if(e.Key == Key.Right)
 				{
-					Declarations.SetCursorPos((int)Mouse.GetPosition(this).X + 1, (int)Mouse.GetPosition(this).Y);
+					Declarations.SetCursorPos((int)screen.X + 1, (int)screen.Y);
 				}
 
 				if(e.Key == Key.Up)
 				{
-					Declarations.SetCursorPos((int)Mouse.GetPosition(this).X, (int)Mouse.GetPosition(this).Y -1);
+					Declarations.SetCursorPos((int)screen.X, (int)screen.Y -1);
 				}
 				
 				if(e.Key == Key.Down)
 				{
-					Declarations.SetCursorPos((int)Mouse.GetPosition(this).X, (int)Mouse.GetPosition(this).Y +1);
+					Declarations.SetCursorPos((int)screen.X, (int)screen.Y +1);
 				}				
 			}
 			
@@ -153,7 +155,6 @@ namespace Sniptool
 					MemoryStream memStre = new MemoryStream();
 					enc.Save(memStre);
 					Bitmap testscreenshot = new Bitmap(memStre);
-					memStre.Close();
 					
 					if(save.FilterIndex == 1)
 					{
@@ -166,9 +167,10 @@ namespace Sniptool
 					}
 					
 					testscreenshot.Dispose();
+					memStre.Close();
 					this.Close();
 				}
-				catch (Exception) {}
+				catch (Exception ex) {MessageBox.Show(this, ex.Message);}
 			}
 		}
 		
@@ -191,13 +193,13 @@ namespace Sniptool
 				MemoryStream memStre = new MemoryStream();
 				enc.Save(memStre);
 				Bitmap testscreenshot = new Bitmap(memStre);
-				memStre.Close();
 				
 				this.Topmost = false;
 				
 				Save_Image_Helper.ShowPrintPreview(testscreenshot);
+				memStre.Close();
 			}
-			catch (Exception) {}
+			catch (Exception ex) {MessageBox.Show(this, ex.Message);}
 		}		
 		
 		private void BTN_SHOW_SHARE_MouseDown(object sender, MouseButtonEventArgs e)
@@ -209,11 +211,11 @@ namespace Sniptool
 				MemoryStream memStre = new MemoryStream();
 				enc.Save(memStre);
 				Bitmap testscreenshot = new Bitmap(memStre);
-				memStre.Close();
 				
 				this.Topmost = false;
 				
 				Save_Image_Helper.ShowEditorPreview(testscreenshot);
+				memStre.Close();
 			}
 			catch (Exception) {}
 		}		
@@ -322,8 +324,10 @@ namespace Sniptool
 				g.CopyFromScreen((int)aa.X,(int)aa.Y, 0, 0, bitmap.Size, CopyPixelOperation.SourceCopy); //Screenshot
 				g.SmoothingMode = SmoothingMode.HighQuality; //Best Quality
 				g.CompositingQuality = CompositingQuality.HighQuality;
+				g.Dispose();
 				bitmap.Save(mem, System.Drawing.Imaging.ImageFormat.Png);
 			}
+			mem.Position = 0;
 			
 			BitmapImage screenshot = new BitmapImage();
 			screenshot.BeginInit();
@@ -391,6 +395,7 @@ namespace Sniptool
 				}
 				
 			}
+			mem.Position = 0;
 			BitmapImage screenshot = new BitmapImage();
 			screenshot.BeginInit();
 			screenshot.CacheOption = BitmapCacheOption.OnLoad;
@@ -411,6 +416,8 @@ namespace Sniptool
 		{
 			if(AktiveControl == null) {return;}
 			if (AktiveControl.get_Pos().Width < 5 || AktiveControl.get_Pos().Height < 5) {return;}
+			// A freehand outline needs more than three points, as Select_Freehand_ScreenShot does.
+			if (Aktive_ScreenshotType == ScreenShot_Type.Frei && AktiveControl.Points.Count <= 3) {return;}
 			if(Lupe_Control != null)
 			{
 				Lupe_Control.Stop_Lupe();

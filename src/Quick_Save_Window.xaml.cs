@@ -280,8 +280,8 @@ namespace Sniptool
             double Left_Max = (C.X + C.Width) - GR_Save_Control.Width;
 
             double Center_Control = C.Y + (C.Height / 2) - (GR_Save_Control.Height / 2);
-            double Pos_Start_Top = pos.Y;
-            double Pos_Start_Bottom = pos.Y + C.Height;
+            double Pos_Start_Top = C.Y;
+            double Pos_Start_Bottom = C.Y + C.Height;
 
             double Pos_Left = 0;
             double Pos_Top = 0;

@@ -125,8 +125,9 @@ namespace Sniptool
                 printProcess.StartInfo.FileName = tempPath;
                 printProcess.StartInfo.Verb = "Print";
                 printProcess.Start();
+                printProcess.Dispose();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         public static void ShowEditorPreview(Bitmap _image, BitmapImage _bitmapImage = null)
@@ -146,8 +147,9 @@ namespace Sniptool
                 printProcess.StartInfo.RedirectStandardOutput = true;
 
                 printProcess.Start();
+                printProcess.Dispose();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         public static ImGur_Upload_File ShareImage(Bitmap _image)

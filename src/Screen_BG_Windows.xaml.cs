@@ -353,8 +353,6 @@ namespace Sniptool {
                     enc.Save(ms);
 
                     _saveBitmap = new Bitmap(ms);
-                    ms.Dispose();
-                    ms.Close();
 
                     if (png.FilterIndex == 1) {
                         _saveBitmap.Save(png.FileName, ImageFormat.Png);
@@ -366,7 +364,7 @@ namespace Sniptool {
 
                         var encoderParameters = new EncoderParameters(1) {
                             Param = new[] {
-                                    new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 150L)
+                                    new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L)
                             }
                         };
 
@@ -385,11 +383,14 @@ namespace Sniptool {
 
                     _saveBitmap.Dispose();
                     _saveBitmap = null;
+                    ms.Dispose();
+                    ms.Close();
 
                     Einstellungen.FilterIndex = png.FilterIndex;
 
                     Screenshot_Finished?.Invoke(this, null);
                 } catch (Exception ex) {
+                    MessageBox.Show(this, ex.Message);
                 }
             }
         }
@@ -411,11 +412,11 @@ namespace Sniptool {
                 enc.Save(ms);
 
                 _saveBitmap = new Bitmap(ms);
-                ms.Dispose();
-                ms.Close();
 
                 Topmost = false;
                 Save_Image_Helper.ShowPrintPreview(_saveBitmap);
+                ms.Dispose();
+                ms.Close();
             } catch (Exception ex) {
             }
         }
@@ -429,11 +430,11 @@ namespace Sniptool {
                 enc.Save(ms);
 
                 _saveBitmap = new Bitmap(ms);
-                ms.Dispose();
-                ms.Close();
 
                 Topmost = false;
                 Save_Image_Helper.ShowEditorPreview(_saveBitmap);
+                ms.Dispose();
+                ms.Close();
                 
             } catch (Exception ex) {
             }
@@ -448,16 +449,17 @@ namespace Sniptool {
                 enc.Save(ms);
 
                 _saveBitmap = new Bitmap(ms);
-                ms.Dispose();
-                ms.Close();
 
                 Topmost = false;
                 Win_Share = new Share_Window(_saveBitmap, Share_Window.IconType.ImgGur);
                 Win_Share.Owner = this;
                 Win_Share.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 Win_Share.ShowDialog();
+                ms.Dispose();
+                ms.Close();
 
             } catch (Exception ex) {
+                MessageBox.Show(this, ex.Message);
             }
         }
 
@@ -603,10 +605,13 @@ namespace Sniptool {
                 g.CopyFromScreen(new System.Drawing.Point((int) p.X, (int) p.Y), new System.Drawing.Point(0, 0),
                     bitmap.Size, CopyPixelOperation.SourceCopy);
                 if (Einstellungen.ScreenShot_Border) { 
-                    g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Brushes.Gray, 2), new Rectangle(0, 0, bitmap.Size.Width, bitmap.Size.Height));
+                    using (var border_pen = new System.Drawing.Pen(System.Drawing.Brushes.Gray, 2)) {
+                        g.DrawRectangle(border_pen, new Rectangle(0, 0, bitmap.Size.Width, bitmap.Size.Height));
+                    }
                 }
                
                 bitmap.Save(ms, ImageFormat.Png);
+                ms.Position = 0;
                 bitmap.Dispose();
                 g.Flush();
                 g.Dispose();
@@ -670,11 +675,14 @@ namespace Sniptool {
                 g.SetClip(gp, System.Drawing.Drawing2D.CombineMode.Replace);
                 g.DrawImageUnscaled(img, 0, 0);
                 if (Einstellungen.ScreenShot_Border) {
-                    g.DrawPath(new System.Drawing.Pen(System.Drawing.Brushes.Gray, 2), gp);
+                    using (var border_pen = new System.Drawing.Pen(System.Drawing.Brushes.Gray, 2)) {
+                        g.DrawPath(border_pen, gp);
+                    }
                 }
               
 
                 bitmap.Save(ms, ImageFormat.Png);
+                ms.Position = 0;
                 var iWidth = bitmap.Width;
                 var iHeight = bitmap.Height;
                 scrGraphics.Flush();

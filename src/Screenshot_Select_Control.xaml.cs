@@ -197,10 +197,9 @@ namespace Sniptool
                     return;
                 }
 
-                // Fewer than three points cannot enclose an area, so the selection is refused.
-                // This also applies to rectangle and window modes, where Path_Points is never
-                // filled.
-                if (Path_Points.Count < 3)
+                // Fewer than three points cannot enclose an area, so a freehand selection is
+                // refused. Rectangle and window modes never fill Path_Points.
+                if (Selection_Type == Select_Type.FreeHand && Path_Points.Count < 3)
                 {
                     Path_Points.Clear();
                     show_label.Foreground = Brushes.Red;
@@ -263,6 +262,9 @@ namespace Sniptool
         {
             this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
+                // A Clear that ran after this was queued has dropped the shapes.
+                if (rect_a == null)
+                    return;
                 // Only the coloured stroke gets the dash offset toggled. The white stroke
                 // underneath stays solid, so alternating the offset by one dash length makes the
                 // dashes appear to march.
@@ -495,7 +497,7 @@ namespace Sniptool
             double x = Aktive_Rect.X + show_label.Width > SystemParameters.VirtualScreenWidth ? (Aktive_Rect.X + Aktive_Rect.Width - show_label.Width) - Offset : Aktive_Rect.X + Offset;
             // Put the label inside the selection below its top edge when there is no room above
             // it. Otherwise it sits label height plus 10 above the top edge.
-            double y = Aktive_Rect.Y - show_label.Height < 0 ? Aktive_Rect.Y + Offset : Aktive_Rect.Y - show_label.Height - Offset;
+            double y = Aktive_Rect.Y - show_label.Height - Offset < 0 ? Aktive_Rect.Y + Offset : Aktive_Rect.Y - show_label.Height - Offset;
             Canvas.SetLeft(show_label, x);
             Canvas.SetTop(show_label, y);
 
