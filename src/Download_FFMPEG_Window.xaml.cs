@@ -41,7 +41,8 @@ namespace Sniptool
             {
                 try
                 {
-                    client.OpenRead(download_file_url);
+                    // Only the headers are wanted, so the response stream is closed at once.
+                    client.OpenRead(download_file_url).Close();
                     Int64 bytes_total = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
 
                     lbl_File_Info.Content = "ffmpeg.exe [ " + ((bytes_total / 1024f) / 1024f).ToString("#0.00") + " MB ]";
@@ -93,6 +94,12 @@ namespace Sniptool
 
         private void Wc_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            // A failed download is reported as it is; there is nothing to extract.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             // Extract the files from the ZIP to location of the download
             try
             {

@@ -40,22 +40,30 @@ namespace Sniptool
                 if (!Directory.Exists(settings_path))
                     Directory.CreateDirectory(settings_path);
 
-                FileStream stream = new FileStream(settings_path + "/hotkeys.dat", FileMode.Create);
-                DataContractSerializer serializer = new DataContractSerializer(typeof(HotKey_Manager));
-                serializer.WriteObject(stream, this);
-                stream.Close();
+                using (FileStream stream = new FileStream(settings_path + "/hotkeys.dat", FileMode.Create))
+                {
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(HotKey_Manager));
+                    serializer.WriteObject(stream, this);
+                }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                // The changes are not kept, so the user is told.
+                System.Windows.MessageBox.Show(ex.Message);
+            }
         }
 
         public void Load_HotKeys()
         {
             try
             {
-                FileStream stream = new FileStream(settings_path + "/hotkeys.dat", FileMode.Open);
-                DataContractSerializer serializer = new DataContractSerializer(typeof(HotKey_Manager));
-                HotKey_Manager loaded = (HotKey_Manager)serializer.ReadObject(stream);
-                stream.Close();
+                HotKey_Manager loaded;
+                // The stream is closed on a failed read too, so a later save can replace the file.
+                using (FileStream stream = new FileStream(settings_path + "/hotkeys.dat", FileMode.Open))
+                {
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(HotKey_Manager));
+                    loaded = (HotKey_Manager)serializer.ReadObject(stream);
+                }
 
                 // ReadObject builds the object without running field initializers, so an item
                 // missing from the file comes back null. These checks keep the current item in

@@ -5,7 +5,7 @@
  * virtual screen and builds the gdigrab arguments. Start_Process then runs the encoder hidden,
  * with its streams redirected. Stop_Record needs a process already started, because it asks that
  * process to quit through standard input. Encoder stderr lines build up in a report, and any line
- * containing "error" is shown in a message box.
+ * containing "error", in any case, is shown in a message box.
  */
 using System;
 using System.Diagnostics;
@@ -103,8 +103,11 @@ namespace Sniptool
                  "-codec:v libx264 " + "-pix_fmt yuv420p " + "-rtbufsize 150M " + "-movflags +faststart " + "-crf 28 " + "-tune zerolatency " + "-preset ultrafast " + "\"" + outputFile + "\"";
                 Start_Process(Params);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Nothing records, so Stop_Record finds no process.
+                proc = null;
+                System.Windows.MessageBox.Show(ex.Message, "FFmpeg - Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
         }
         /// <summary>
@@ -112,6 +115,8 @@ namespace Sniptool
         /// </summary>
         static void Start_Process(string arguments)
         {
+            if (proc != null)
+                proc.Dispose();
             proc = new Process();
             proc.StartInfo.FileName = FFmpge_File;
             proc.StartInfo.Arguments = arguments;
@@ -134,9 +139,10 @@ namespace Sniptool
                 return string.Empty;
             try
             {
-                // Every ".mp4" in the path is replaced, including any in folder names.
+                // Every ".mp4" in the path is replaced, including any in folder names. -y lets the
+                // hidden encoder overwrite an existing GIF instead of asking on stdin.
                 string outputFile_gif = _source.Replace(".mp4", ".gif");
-                string Params = "-i " + "\"" + _source + "\"" + " " + "\"" + outputFile_gif + "\"";
+                string Params = "-y -i " + "\"" + _source + "\"" + " " + "\"" + outputFile_gif + "\"";
                 outputFile = outputFile_gif;
                 Start_Process(Params);
                 // This returns as soon as the process starts, while the conversion is still
@@ -156,9 +162,9 @@ namespace Sniptool
             {
                 Error_Report += e.Data.ToString() + Environment.NewLine;
 
-                // The match is case-sensitive. This handler runs on a background thread, not the
-                // UI thread.
-                if (e.Data.ToString().Contains("error"))
+                // The match ignores case. This handler runs on a background thread, not the UI
+                // thread.
+                if (e.Data.ToString().IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     System.Windows.MessageBox.Show(e.Data.ToString(), "FFmpeg - Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     return;
@@ -168,8 +174,10 @@ namespace Sniptool
 
         public static void Stop_Record()
         {
-            // Sending "q" makes FFmpeg finish and write the file before WaitForExit returns. If
-            // proc is null, this line throws.
+            // Sending "q" makes FFmpeg finish and write the file before WaitForExit returns. With
+            // no process, because the start failed, there is nothing to stop.
+            if (proc == null)
+                return;
             StreamWriter sw = proc.StandardInput;
             sw.WriteLine("q");
             sw.Dispose();
@@ -193,6 +201,7 @@ namespace Sniptool
             };
             proc_Cancel.StartInfo = cancel_Info;
             proc_Cancel.Start();
+            proc_Cancel.Dispose();
         }
     }
 }

@@ -379,7 +379,7 @@ namespace Sniptool
                     {
                         top -= height;
                         left = left - width;
-                    }else if ((Area_Size.Width- (left+ _pos.Width))> width)
+                    }else if ((Virtual_Screen.Width- (left+ _pos.Width))> width)
                     {
                         top -= height;
                         left = left + _pos.Width;

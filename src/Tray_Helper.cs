@@ -49,8 +49,9 @@ namespace Sniptool
             if (_notifyIcon != null)
             {
                 _notifyIcon.Visible = false;
-                // The icon is hidden before the reference is dropped, so no orphan icon stays in
-                // the tray. A later Load_Tray_Mode then creates a new one.
+                // The icon is hidden and released before the reference is dropped, so no orphan
+                // icon stays in the tray. A later Load_Tray_Mode then creates a new one.
+                _notifyIcon.Dispose();
                 _notifyIcon = null;
             }
         }

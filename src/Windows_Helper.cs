@@ -412,9 +412,9 @@ namespace Sniptool
             {
                 return;
             }
-            // While the editor is the active window, a finished selection always goes to the
-            // editor. The chosen screenshot mode and the record flag are not used in this branch.
-            if (Aktive_Window_Mode == Window_Mode.Editor)
+            // While the editor is the active window, a finished selection goes to the editor,
+            // whatever screenshot mode is chosen. A recording takes the branch below.
+            if (Aktive_Window_Mode == Window_Mode.Editor && !screen_win.Is_Record)
             {
                 // A null image or an all-zero rectangle means the selection was cancelled, so
                 // nothing is forwarded.
