@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace Sniptool {
     /// <summary>
-    /// App.xaml の相互作用ロジック
+    /// Interaction logic for App.xaml
     /// </summary>
     public partial class App : Application {
 
