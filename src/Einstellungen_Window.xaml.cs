@@ -44,10 +44,10 @@ namespace Sniptool
             // "Editor" lights only BTN_EDITOR_MODE. A stored value that matches no mode leaves all
             // four unlit. The comparison uses the same ToString names that the mode button
             // handlers store.
-            BTN_EDITOR_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type.ToString() == Windows_Helper.Window_Mode.Editor.ToString();
-            BTN_SCREENSHOT_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type.ToString() == Windows_Helper.Window_Mode.Start_Window.ToString();
-            BTN_TRAY_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type.ToString() == Windows_Helper.Window_Mode.Tray_Window.ToString();
-            BTN_DOCK_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type.ToString() == Windows_Helper.Window_Mode.Dock_Window.ToString();
+            BTN_EDITOR_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type == Windows_Helper.Window_Mode.Editor.ToString();
+            BTN_SCREENSHOT_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type == Windows_Helper.Window_Mode.Start_Window.ToString();
+            BTN_TRAY_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type == Windows_Helper.Window_Mode.Tray_Window.ToString();
+            BTN_DOCK_MODE.Is_Aktive = Einstellungen.Aktive_MainWindow_Type == Windows_Helper.Window_Mode.Dock_Window.ToString();
         }
 
         public void Clear()
@@ -152,12 +152,12 @@ namespace Sniptool
         {
             // The four brushes are taken from the clicked Set_Theme tile; the cast expects the
             // sender to be such a tile.
-            Set_Theme hyp = sender as Set_Theme;
+            Set_Theme theme = sender as Set_Theme;
 
-            Einstellungen.Theme_BackgroundColor = hyp.Background_Color;
-            Einstellungen.ButtonForegroundColor = hyp.Foreground_Color;
-            Einstellungen.ButtonActiveForegroundColor = hyp.Aktive_Color;
-            Einstellungen.TextForeGroundColor = hyp.TextForeGroundColor;
+            Einstellungen.Theme_BackgroundColor = theme.Background_Color;
+            Einstellungen.ButtonForegroundColor = theme.Foreground_Color;
+            Einstellungen.ButtonActiveForegroundColor = theme.Aktive_Color;
+            Einstellungen.TextForeGroundColor = theme.TextForeGroundColor;
 
             // Freeze makes the brushes read-only, which lets WPF share them across elements and
             // threads without change tracking. Because only references were copied, the tile's own

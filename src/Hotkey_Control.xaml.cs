@@ -192,7 +192,7 @@ namespace Sniptool
             Input_BG.Text = _key_modifi != string.Empty ? _key_modifi + " + " + _key_normal : _key_normal;
             if (_key_modifi == string.Empty && _key_normal == string.Empty) Input_BG.Text = "None";
 
-            Output_String = Input_BG.Text.ToString();
+            Output_String = Input_BG.Text;
             Aktive_Item.Key = Key_Normal;
             Aktive_Item.Key_Modifier = Key_Modifier;
             Aktive_Item.Key_Standard = Key_Standard_Normal;

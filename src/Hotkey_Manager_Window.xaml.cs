@@ -51,7 +51,7 @@ namespace Sniptool
             }
         }
 
-        private void btn_Aktivate_Click(object sender, RoutedEventArgs e)
+        private void btn_Deaktivate_All_Click(object sender, RoutedEventArgs e)
         {
             // Clears the keys of every control and marks each one disabled, as the Deactivate All
             // label says.

@@ -45,15 +45,15 @@ namespace Sniptool
         }
 
         /// <summary>
-        /// Area_Size feeds the toolbar placement and OnRender, while Scree_Size only sets the
+        /// Area_Size feeds the toolbar placement and OnRender, while Screen_Size only sets the
         /// window bounds.
         /// </summary>
-        public Record_Control(Rect Area_Size, Rect Scree_Size)
+        public Record_Control(Rect Area_Size, Rect Screen_Size)
         {
             //Init 
             InitializeComponent();
             this.Area_Size = Area_Size;
-            this.MouseMove += Quick_Save_Control_MouseMove;
+            this.MouseMove += Record_Control_MouseMove;
 
             // Must follow InitializeComponent, because it sets the toolbar, buttons and label
             // created there.
@@ -75,10 +75,10 @@ namespace Sniptool
             AllowsTransparency = true;
             Cursor = Cursors.Cross;
             //Größe und Pos
-            Left = Scree_Size.Left;
-            Top = Scree_Size.Top;
-            Width = Scree_Size.Width;
-            Height = Scree_Size.Height;
+            Left = Screen_Size.Left;
+            Top = Screen_Size.Top;
+            Width = Screen_Size.Width;
+            Height = Screen_Size.Height;
 
             //Timer
             timer = new DispatcherTimer();
@@ -139,7 +139,7 @@ namespace Sniptool
             Rectangle_Select = null;
 
             BG_Canvas.Children.Clear();
-            MouseMove -= Quick_Save_Control_MouseMove;
+            MouseMove -= Record_Control_MouseMove;
 
             timer.Stop();
             timer = null;
@@ -191,16 +191,11 @@ namespace Sniptool
             Rect zielpos = new Rect(Canvas.GetLeft(Rectangle_Select), Canvas.GetTop(Rectangle_Select), Rectangle_Select.Width, Rectangle_Select.Height);
 
             //Pos überprüfung 
-            double scale = 1;
-            Rect screen = new Rect(SystemParameters.VirtualScreenLeft * scale, SystemParameters.VirtualScreenTop * scale,
-                                   SystemParameters.VirtualScreenWidth * scale, SystemParameters.VirtualScreenHeight * scale);
+            Rect screen = new Rect(SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop,
+                                   SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight);
 
             int height = (int)GR_Save_Control.Height;
             int width = (int)GR_Save_Control.Width;
-
-            // Holds the toolbar height (40), used to test whether the toolbar fits below or above
-            // the frame.
-            int stackpanelwidth = height;
 
             // By default the toolbar sits under the frame, aligned with its left edge.
             double posx = zielpos.X;
@@ -208,13 +203,13 @@ namespace Sniptool
 
             // With too little room below, the toolbar moves above the frame: screen height 1080,
             // frame Y 500, height 560 gives posy 1060, then 500 - 40 = 460.
-            if (posy + stackpanelwidth > screen.Height && zielpos.Y > stackpanelwidth) //Rechteck unterhalb des Bildschirms
+            if (posy + height > screen.Height && zielpos.Y > height) //Rechteck unterhalb des Bildschirms
             {
                 posy = zielpos.Y - height;
             }
             // Catches a frame that reaches the bottom and starts within 40 pixels of the top,
             // leaving no room above or below; a frame Y of exactly 40 matches neither case.
-            if (posy + stackpanelwidth > screen.Height && zielpos.Y < stackpanelwidth) //Rechtecte ist unten rechts außerhalb des Bildschirms
+            if (posy + height > screen.Height && zielpos.Y < height) //Rechtecte ist unten rechts außerhalb des Bildschirms
             {
                 // Places the toolbar to the left of the frame so it ends at the frame's left edge,
                 // across its lowest 40 pixels; to the right when Area_Size leaves 220 pixels;
@@ -242,7 +237,7 @@ namespace Sniptool
 
         //UI-Callback
 
-        private void Quick_Save_Control_MouseMove(object sender, MouseEventArgs e)
+        private void Record_Control_MouseMove(object sender, MouseEventArgs e)
         {
             // Handled on the whole window so dragging goes on when the cursor leaves the narrow
             // handle; subtracting the grab offset keeps the grabbed point under the cursor.

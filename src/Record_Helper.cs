@@ -26,7 +26,7 @@ namespace Sniptool
         /// </summary>
         public static Process proc;
         public static event EventHandler Record_Finished;
-        static string FFmpge_File = Einstellungen.Sniptool_Folder + "/External/FFMPEG/ffmpeg.exe";
+        static string FFmpeg_File = Einstellungen.Sniptool_Folder + "/External/FFMPEG/ffmpeg.exe";
         public static void OnRecord_Finished(EventArgs e)
         {
             // The sender is null because the class is static.
@@ -34,7 +34,7 @@ namespace Sniptool
         }
         public static bool Record_Exists()
         {
-            if (File.Exists(FFmpge_File) == true)
+            if (File.Exists(FFmpeg_File) == true)
             {
                 return true;
             }
@@ -118,7 +118,7 @@ namespace Sniptool
             if (proc != null)
                 proc.Dispose();
             proc = new Process();
-            proc.StartInfo.FileName = FFmpge_File;
+            proc.StartInfo.FileName = FFmpeg_File;
             proc.StartInfo.Arguments = arguments;
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.CreateNoWindow = true;

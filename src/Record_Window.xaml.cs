@@ -58,7 +58,7 @@ namespace Sniptool
             this.Area_Size = Area_Size;
             Active_Record_Type = _Type;
 
-            MouseMove += Quick_Save_Control_MouseMove;
+            MouseMove += Record_Window_MouseMove;
             Set_BackGround(Einstellungen.Theme_BackgroundColor, Einstellungen.ButtonForegroundColor);
             RenderOptions.SetBitmapScalingMode(this, BitmapScalingMode.NearestNeighbor);
             UseLayoutRounding = true;
@@ -259,7 +259,7 @@ namespace Sniptool
 
             BG_Brush = null;
             Rectangle_Select = null;
-            MouseMove -= Quick_Save_Control_MouseMove;
+            MouseMove -= Record_Window_MouseMove;
             timer.Stop();
             timer.IsEnabled = false;
             timer.Tick -= Timer_Tick;
@@ -346,21 +346,18 @@ namespace Sniptool
             _pos = new Rect(Canvas.GetLeft(Rectangle_Select), Canvas.GetTop(Rectangle_Select), Rectangle_Select.Width, Rectangle_Select.Height);
 
 
-            double dpi_scale = 1;
-
-            Rect Virtual_Screen = new Rect(SystemParameters.VirtualScreenLeft * dpi_scale, SystemParameters.VirtualScreenTop * dpi_scale, SystemParameters.VirtualScreenWidth * dpi_scale, SystemParameters.VirtualScreenHeight * dpi_scale);
+            Rect Virtual_Screen = new Rect(SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop, SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight);
             // The control bar is placed under the frame by default. If it would run past the
             // bottom of the virtual screen, it moves above the frame when there is room there.
             int height = (int)GR_Save_Control.Height;
             int width = (int)GR_Save_Control.Width;
-            int window_height = height;
 
             double left = _pos.X;
             double top = _pos.Y + _pos.Height;
 
-            if (top + window_height > Virtual_Screen.Height)
+            if (top + height > Virtual_Screen.Height)
             {
-                if (_pos.Y > window_height)
+                if (_pos.Y > height)
                 {
                     top = _pos.Y - height;
                 }
@@ -369,10 +366,10 @@ namespace Sniptool
             // If neither below nor above fits, the bar is raised by its own height and put beside
             // the frame: left if there is room, otherwise right, otherwise inside the frame's
             // right edge.
-            if (top + window_height > Virtual_Screen.Height)
+            if (top + height > Virtual_Screen.Height)
             {
                 
-                if(_pos.Y < window_height)
+                if(_pos.Y < height)
                 {
                     
                     if(left > width)
@@ -397,7 +394,7 @@ namespace Sniptool
             Canvas.SetLeft(GR_Save_Control, left);
             Canvas.SetTop(GR_Save_Control, top);
         }
-        private void Quick_Save_Control_MouseMove(object sender, MouseEventArgs e)
+        private void Record_Window_MouseMove(object sender, MouseEventArgs e)
         {
             if (move == true && Mouse.LeftButton == MouseButtonState.Pressed)
             {

@@ -43,7 +43,7 @@ namespace Sniptool
             MaxWidth = Width;
             MinHeight = Height;
             MaxHeight = Height;
-            Loaded += Quick_Shot_Window_Loaded;
+            Loaded += Start_Window_Loaded;
             Closing += Start_Window_Closing;
             lbl_ToolTip.Content = ToolTip_StandartText;
             // Must run after InitializeComponent, because it writes to the named controls from the
@@ -65,7 +65,7 @@ namespace Sniptool
         /// </summary>
         public void Clear()
         {
-            Loaded -= Quick_Shot_Window_Loaded;
+            Loaded -= Start_Window_Loaded;
             Closing -= Start_Window_Closing;
 
             BG_Grid.Children.Clear();
@@ -76,7 +76,7 @@ namespace Sniptool
             InvalidateVisual();
         }
 
-        private void Quick_Shot_Window_Loaded(object sender, RoutedEventArgs e)
+        private void Start_Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Forces a layout pass so Width and Height hold their real values before they are used
             // in the bounds check below.
@@ -95,8 +95,8 @@ namespace Sniptool
                 // 1920x1080 screen and the 560x110 window this gives Left = 1920 - 585 = 1335 and
                 // Top = 1080 - 160 = 920.
                 Point newWindowPos = new Point((int)(SystemParameters.PrimaryScreenWidth - (Width + 25)), (int)(SystemParameters.PrimaryScreenHeight - (Height + 50)));
-                Left = (int)newWindowPos.X;
-                Top = (int)newWindowPos.Y;
+                Left = newWindowPos.X;
+                Top = newWindowPos.Y;
             }
             // Re-measures and re-arranges at the window's size so the layout matches straight away.
             // A window is the root of its own layout, so it is arranged at 0,0, not at Left,Top.
