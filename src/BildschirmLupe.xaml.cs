@@ -320,41 +320,41 @@ namespace Sniptool
             int height_pixel = (int)(System.Windows.SystemParameters.VirtualScreenHeight * Win32_Helper.DPI_Down_Scale) + pixel_y;
 
 
-            double p1 = width_pixel - image_pixel;
-            double p2 = pixel_x + image_pixel;
-            double p3 = pixel_y + image_pixel;
-            double p4 = height_pixel - image_pixel;
+            double right_limit = width_pixel - image_pixel;
+            double left_limit = pixel_x + image_pixel;
+            double top_limit = pixel_y + image_pixel;
+            double bottom_limit = height_pixel - image_pixel;
 
 
             abstand_X = 0;
             abstand_Y = 0;
-            if (zentrum_x > p1)
+            if (zentrum_x > right_limit)
             {
                 // When the cursor is near the right or bottom edge, the whole control plus the gap
                 // is subtracted so the magnifier sits left of or above the cursor.
                 abstand_X = (abstand + this.Width) * -1;
             }
-            if (zentrum_x < p2)
+            if (zentrum_x < left_limit)
             {
                 abstand_X = abstand;
             }
-            if (zentrum_y > p4)
+            if (zentrum_y > bottom_limit)
             {
-                abstand_Y = ((abstand + Height) + 0.0) * -1;
+                abstand_Y = (abstand + Height) * -1;
             }
             // The near-left and near-top checks come after the far-side ones, so on a screen
             // narrower than 600 units the offset toward the right or bottom wins.
-            if (zentrum_y < p3)
+            if (zentrum_y < top_limit)
             {
                 abstand_Y = abstand;
             }
 
 
-            double posszX = zentrum_x + abstand_X;
-            double posszY = zentrum_y + abstand_Y;
+            double pos_X = zentrum_x + abstand_X;
+            double pos_Y = zentrum_y + abstand_Y;
 
-            Canvas.SetLeft(this, posszX);
-            Canvas.SetTop(this, posszY);
+            Canvas.SetLeft(this, pos_X);
+            Canvas.SetTop(this, pos_Y);
 
             // Position is shown in physical pixels: the DIP-scaled coordinate is scaled back up
             // and rounded to a whole number.
@@ -364,26 +364,26 @@ namespace Sniptool
         private void Generate_Zoom_Image()
         {
 
-            using (System.Drawing.Graphics gg = System.Drawing.Graphics.FromImage(Zoom_Bitmap))
+            using (System.Drawing.Graphics zoom_graphics = System.Drawing.Graphics.FromImage(Zoom_Bitmap))
             {
-                gg.Clear(System.Drawing.Color.White);
-                gg.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
-                // Shifting the source origin by the cursor minus half the sample size centres the
+                zoom_graphics.Clear(System.Drawing.Color.White);
+                zoom_graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
+                // Drawing the desktop shifted by the cursor minus half the sample size centres the
                 // cursor in the sampled block.
                 int dst_x = -(int)(x - (Zoom_Bitmap.Width / 2));
                 int dst_y = -(int)(y - (Zoom_Bitmap.Height / 2));
-                int src_width = (int)(BG_Screen.Width * Win32_Helper.DPI_Down_Scale);
-                int src_height = (int)(BG_Screen.Height * Win32_Helper.DPI_Down_Scale);
-                System.Drawing.RectangleF src_rect = new System.Drawing.RectangleF(dst_x, dst_y, src_width, src_height);
-                System.Drawing.RectangleF dst_rectf = new System.Drawing.RectangleF(0, 0, BG_Screen.Width, BG_Screen.Height);
-                gg.DrawImage(BG_Screen, src_rect, dst_rectf, System.Drawing.GraphicsUnit.Pixel);
+                int dst_width = (int)(BG_Screen.Width * Win32_Helper.DPI_Down_Scale);
+                int dst_height = (int)(BG_Screen.Height * Win32_Helper.DPI_Down_Scale);
+                System.Drawing.RectangleF dst_rect = new System.Drawing.RectangleF(dst_x, dst_y, dst_width, dst_height);
+                System.Drawing.RectangleF src_rect = new System.Drawing.RectangleF(0, 0, BG_Screen.Width, BG_Screen.Height);
+                zoom_graphics.DrawImage(BG_Screen, dst_rect, src_rect, System.Drawing.GraphicsUnit.Pixel);
 
 
 
-                using (System.Drawing.Graphics ggg = System.Drawing.Graphics.FromImage(Screen_Bitmap))
+                using (System.Drawing.Graphics grid_graphics = System.Drawing.Graphics.FromImage(Screen_Bitmap))
                 {
-                    ggg.Clear(System.Drawing.Color.White);
-                    ggg.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
+                    grid_graphics.Clear(System.Drawing.Color.White);
+                    grid_graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
                     for (int x = 0; x < Zoom_Bitmap.Width; x++)
                     {
                         for (int y = 0; y < Zoom_Bitmap.Height; y++)
@@ -393,14 +393,14 @@ namespace Sniptool
                             // worker thread.
                             System.Drawing.Brush col = new SolidBrush(Zoom_Bitmap.GetPixel(x, y));
 
-                            ggg.FillRectangle(col, new System.Drawing.RectangleF(x * PixelSize, y * PixelSize, PixelSize, PixelSize));
+                            grid_graphics.FillRectangle(col, new System.Drawing.RectangleF(x * PixelSize, y * PixelSize, PixelSize, PixelSize));
                             col.Dispose();
                             col = null;
                             // The grid lines run to a fixed 300, so with a larger grid bitmap the
                             // lines stop short.
-                            ggg.DrawLine(Line_Pen, new System.Drawing.Point(0, y * PixelSize), new System.Drawing.Point(300, y * PixelSize));
+                            grid_graphics.DrawLine(Line_Pen, new System.Drawing.Point(0, y * PixelSize), new System.Drawing.Point(300, y * PixelSize));
                         }
-                        ggg.DrawLine(Line_Pen, new System.Drawing.Point(x * PixelSize, 0), new System.Drawing.Point(x * PixelSize, 300));
+                        grid_graphics.DrawLine(Line_Pen, new System.Drawing.Point(x * PixelSize, 0), new System.Drawing.Point(x * PixelSize, 300));
                     }
                 }
             }

@@ -67,11 +67,11 @@ namespace Sniptool
 				this.streamGeometry = new StreamGeometry();
 				using (StreamGeometryContext streamGeometryContext = this.streamGeometry.Open())
 				{
-					streamGeometryContext.BeginFigure(new Point((double)this.Points[0].X, (double)this.Points[0].Y), true, true);
+					streamGeometryContext.BeginFigure(new Point(this.Points[0].X, this.Points[0].Y), true, true);
 					PointCollection pointCollection = new PointCollection();
 					for (int i = 0; i < this.Points.Count; i++)
 					{
-						pointCollection.Add(new Point((double)this.Points[i].X, (double)this.Points[i].Y));
+						pointCollection.Add(new Point(this.Points[i].X, this.Points[i].Y));
 					}
 					streamGeometryContext.PolyLineTo(pointCollection, true, true);
 				}

@@ -151,23 +151,23 @@ namespace Sniptool
 					if(save.FileName == string.Empty) {return;}
 					
 					var enc = new PngBitmapEncoder();
-					enc.Frames.Add(BitmapFrame.Create((BitmapSource)ScreenShotImage));
-					MemoryStream memStre = new MemoryStream();
-					enc.Save(memStre);
-					Bitmap testscreenshot = new Bitmap(memStre);
+					enc.Frames.Add(BitmapFrame.Create(ScreenShotImage));
+					MemoryStream memStream = new MemoryStream();
+					enc.Save(memStream);
+					Bitmap screenshot_bitmap = new Bitmap(memStream);
 					
 					if(save.FilterIndex == 1)
 					{
-						testscreenshot.Save(save.FileName,System.Drawing.Imaging.ImageFormat.Png);
+						screenshot_bitmap.Save(save.FileName,System.Drawing.Imaging.ImageFormat.Png);
 					}
 					
 					if(save.FilterIndex == 2)
 					{
-						testscreenshot.Save(save.FileName,System.Drawing.Imaging.ImageFormat.Jpeg);
+						screenshot_bitmap.Save(save.FileName,System.Drawing.Imaging.ImageFormat.Jpeg);
 					}
 					
-					testscreenshot.Dispose();
-					memStre.Close();
+					screenshot_bitmap.Dispose();
+					memStream.Close();
 					this.Close();
 				}
 				catch (Exception ex) {MessageBox.Show(this, ex.Message);}
@@ -189,15 +189,15 @@ namespace Sniptool
 			try
 			{
 				var enc = new PngBitmapEncoder();
-				enc.Frames.Add(BitmapFrame.Create((BitmapSource)ScreenShotImage));
-				MemoryStream memStre = new MemoryStream();
-				enc.Save(memStre);
-				Bitmap testscreenshot = new Bitmap(memStre);
+				enc.Frames.Add(BitmapFrame.Create(ScreenShotImage));
+				MemoryStream memStream = new MemoryStream();
+				enc.Save(memStream);
+				Bitmap screenshot_bitmap = new Bitmap(memStream);
 				
 				this.Topmost = false;
 				
-				Save_Image_Helper.ShowPrintPreview(testscreenshot);
-				memStre.Close();
+				Save_Image_Helper.ShowPrintPreview(screenshot_bitmap);
+				memStream.Close();
 			}
 			catch (Exception ex) {MessageBox.Show(this, ex.Message);}
 		}		
@@ -207,15 +207,15 @@ namespace Sniptool
 			try
 			{
 				var enc = new PngBitmapEncoder();
-				enc.Frames.Add(BitmapFrame.Create((BitmapSource)ScreenShotImage));
-				MemoryStream memStre = new MemoryStream();
-				enc.Save(memStre);
-				Bitmap testscreenshot = new Bitmap(memStre);
+				enc.Frames.Add(BitmapFrame.Create(ScreenShotImage));
+				MemoryStream memStream = new MemoryStream();
+				enc.Save(memStream);
+				Bitmap screenshot_bitmap = new Bitmap(memStream);
 				
 				this.Topmost = false;
 				
-				Save_Image_Helper.ShowEditorPreview(testscreenshot);
-				memStre.Close();
+				Save_Image_Helper.ShowEditorPreview(screenshot_bitmap);
+				memStream.Close();
 			}
 			catch (Exception) {}
 		}		
@@ -320,8 +320,8 @@ namespace Sniptool
 			{
 				
 				Graphics g = Graphics.FromImage(bitmap);
-				Point aa = this.PointToScreen(new Point(loc.X+1,loc.Y+1));
-				g.CopyFromScreen((int)aa.X,(int)aa.Y, 0, 0, bitmap.Size, CopyPixelOperation.SourceCopy); //Screenshot
+				Point screen_pos = this.PointToScreen(new Point(loc.X+1,loc.Y+1));
+				g.CopyFromScreen((int)screen_pos.X,(int)screen_pos.Y, 0, 0, bitmap.Size, CopyPixelOperation.SourceCopy); //Screenshot
 				g.SmoothingMode = SmoothingMode.HighQuality; //Best Quality
 				g.CompositingQuality = CompositingQuality.HighQuality;
 				g.Dispose();
@@ -371,8 +371,8 @@ namespace Sniptool
 			{
 				
 				Graphics g = Graphics.FromImage(bitmap);
-				Point aa = this.PointToScreen(new Point(loc.X,loc.Y));
-				g.CopyFromScreen((int)aa.X,(int)aa.Y, 0, 0, bitmap.Size, CopyPixelOperation.SourceCopy); //Screenshot
+				Point screen_pos = this.PointToScreen(new Point(loc.X,loc.Y));
+				g.CopyFromScreen((int)screen_pos.X,(int)screen_pos.Y, 0, 0, bitmap.Size, CopyPixelOperation.SourceCopy); //Screenshot
 				g.SetClip(Polygon, CombineMode.Replace);
 				g.SmoothingMode = SmoothingMode.HighQuality; //Best Quality
 				g.CompositingQuality = CompositingQuality.HighQuality;
@@ -385,8 +385,8 @@ namespace Sniptool
 					
 					dest.Save(mem,System.Drawing.Imaging.ImageFormat.Png);
 					
-					ImgWidth = (int)dest.Width;
-					ImgHeigth = (int)dest.Height;
+					ImgWidth = dest.Width;
+					ImgHeigth = dest.Height;
 					
 					g.Dispose();
 					dc.Dispose();

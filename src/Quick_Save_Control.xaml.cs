@@ -80,13 +80,12 @@ namespace Sniptool
             this.BG_Brush.Freeze();
 
             Rect rect;
-            double _dpi = 1.0;
             if (type.GetType() == typeof(Free_Hand_Select))
             {
-                Free_Hand_Select r_data = type as Free_Hand_Select;
+                Free_Hand_Select free_hand = type as Free_Hand_Select;
 
                 Path_Select = new System.Windows.Shapes.Path();
-                this.Path_Select.Data = r_data.streamGeometry;
+                this.Path_Select.Data = free_hand.streamGeometry;
                 Path_Select.HorizontalAlignment = HorizontalAlignment.Left;
                 Path_Select.VerticalAlignment = VerticalAlignment.Top;
                 Path_Select.Stroke = this.GR_Save_Control.Background;
@@ -115,8 +114,7 @@ namespace Sniptool
                 rect = new Rect(Canvas.GetLeft(Rectangle_Select), Canvas.GetTop(Rectangle_Select), Rectangle_Select.Width, Rectangle_Select.Height);
             }
 
-            _dpi = 1.0;
-            Rect desktopSize = new Rect(SystemParameters.VirtualScreenLeft * (_dpi), SystemParameters.VirtualScreenTop * (_dpi), SystemParameters.VirtualScreenWidth * (_dpi), SystemParameters.VirtualScreenHeight * (_dpi));
+            Rect desktopSize = new Rect(SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop, SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight);
 
             int Distance_Selection_Y = 100;
             int Distance_Start_Y = 100;

@@ -20,7 +20,7 @@ namespace Sniptool
 
         private bool move;
         private Point Move_Point;
-        private System.Windows.Threading.DispatcherTimer timer_animation;
+        private System.Windows.Threading.DispatcherTimer close_timer;
 
         private string Screen_Position;
 
@@ -45,8 +45,8 @@ namespace Sniptool
             this.Width = (int)SystemParameters.VirtualScreenWidth;
             this.Height = (int)SystemParameters.VirtualScreenHeight;
 
-            this.MouseMove += Quick_Save_Control_MouseMove;
-            this.PreviewKeyDown += Quick_Save_Control_PreviewKeyDown;
+            this.MouseMove += Quick_Save_Window_MouseMove;
+            this.PreviewKeyDown += Quick_Save_Window_PreviewKeyDown;
             this.Loaded += Quick_Save_Window_Loaded;
 
             // Nearest-neighbour scaling keeps the captured pixels sharp instead of blurring them
@@ -73,9 +73,9 @@ namespace Sniptool
             }
 
             // This timer only closes the window; it is started only in clipboard-only mode.
-            this.timer_animation = new System.Windows.Threading.DispatcherTimer();
-            this.timer_animation.Interval = new TimeSpan(0, 0, 0, 0, 300);
-            this.timer_animation.Tick += Timer_animation_Tick;
+            this.close_timer = new System.Windows.Threading.DispatcherTimer();
+            this.close_timer.Interval = new TimeSpan(0, 0, 0, 0, 300);
+            this.close_timer.Tick += Close_timer_Tick;
 
 
             // Clipboard-only mode hides the toolbar, copies the capture right away, and starts the
@@ -83,7 +83,7 @@ namespace Sniptool
             if (only_Clipboard)
             {
                 GR_Save_Control.Visibility = Visibility.Hidden;
-                this.timer_animation.Start();
+                this.close_timer.Start();
                 Save_Image_Helper.Save_Image_To_Clipboard(null, ScreenShotImage);
             }
 
@@ -104,12 +104,12 @@ namespace Sniptool
         {
         }
 
-        private void Timer_animation_Tick(object sender, EventArgs e)
+        private void Close_timer_Tick(object sender, EventArgs e)
         {
             Close();
         }
 
-        private void Quick_Save_Control_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Quick_Save_Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
@@ -154,13 +154,13 @@ namespace Sniptool
 
             // The timer is stopped and unhooked before being dropped, so a pending tick cannot
             // call Close on a cleared window.
-            this.timer_animation.Stop();
-            this.timer_animation.IsEnabled = false;
-            this.timer_animation.Tick -= Timer_animation_Tick;
-            this.timer_animation = null;
+            this.close_timer.Stop();
+            this.close_timer.IsEnabled = false;
+            this.close_timer.Tick -= Close_timer_Tick;
+            this.close_timer = null;
 
-            this.MouseMove -= Quick_Save_Control_MouseMove;
-            this.PreviewKeyDown -= Quick_Save_Control_PreviewKeyDown;
+            this.MouseMove -= Quick_Save_Window_MouseMove;
+            this.PreviewKeyDown -= Quick_Save_Window_PreviewKeyDown;
 
             this.BG_Canvas.Children.Clear();
             this.BG_Canvas = null;
@@ -207,14 +207,14 @@ namespace Sniptool
             BG_Brush.Stretch = Stretch.None;
             BG_Brush.Freeze();
 
-            Rect C;
+            Rect bounds;
             if (points != null && points.Count != 0)
             {
-                StreamGeometry geometry1 = new StreamGeometry();
+                StreamGeometry geometry = new StreamGeometry();
                 // EvenOdd makes a self-crossing outline leave its overlapping loops unfilled.
-                geometry1.FillRule = FillRule.EvenOdd;
+                geometry.FillRule = FillRule.EvenOdd;
 
-                using (StreamGeometryContext ctx = geometry1.Open())
+                using (StreamGeometryContext ctx = geometry.Open())
                 {
                     // The figure is closed and filled, so the last point joins back to the first
                     // without an extra segment.
@@ -224,10 +224,10 @@ namespace Sniptool
                         ctx.LineTo(points[i], true, false);
                     }
                 }
-                geometry1.Freeze();
+                geometry.Freeze();
 
                 Path_Select = new System.Windows.Shapes.Path();
-                Path_Select.Data = geometry1;
+                Path_Select.Data = geometry;
                 Path_Select.HorizontalAlignment = HorizontalAlignment.Left;
                 Path_Select.VerticalAlignment = VerticalAlignment.Top;
 
@@ -241,7 +241,7 @@ namespace Sniptool
                 BG_Canvas.Children.Add(Path_Select);
                 // For a freeform outline, the toolbar is placed against the outline's bounding
                 // box.
-                C = Path_Select.Data.Bounds;
+                bounds = Path_Select.Data.Bounds;
             }
             else
             {
@@ -263,32 +263,29 @@ namespace Sniptool
 
                 BG_Canvas.Children.Add(Rectangle_Select);
 
-                C = new Rect(Canvas.GetLeft(Rectangle_Select), Canvas.GetTop(Rectangle_Select), Rectangle_Select.Width, Rectangle_Select.Height);
+                bounds = new Rect(Canvas.GetLeft(Rectangle_Select), Canvas.GetTop(Rectangle_Select), Rectangle_Select.Width, Rectangle_Select.Height);
 
             }
 
-            // The allowed area is the virtual screen scaled by this factor; at 1 it equals the
-            // virtual screen in WPF units.
-            double Max_DPI = 1;
-
-            Rect Allowed_Rect = new Rect(SystemParameters.VirtualScreenLeft * Max_DPI, SystemParameters.VirtualScreenTop * Max_DPI, SystemParameters.VirtualScreenWidth * Max_DPI, SystemParameters.VirtualScreenHeight * Max_DPI);
-            int height_tex = (int)GR_Save_Control.Height;
+            // The allowed area is the virtual screen in WPF units.
+            Rect Allowed_Rect = new Rect(SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop, SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight);
+            int toolbar_height = (int)GR_Save_Control.Height;
             int Distance = 100;
 
-            double Left_C = (C.X + (C.Width / 2)) - (GR_Save_Control.Width / 2);
-            double Left_Min = C.X;
-            double Left_Max = (C.X + C.Width) - GR_Save_Control.Width;
+            double Left_C = (bounds.X + (bounds.Width / 2)) - (GR_Save_Control.Width / 2);
+            double Left_Min = bounds.X;
+            double Left_Max = (bounds.X + bounds.Width) - GR_Save_Control.Width;
 
-            double Center_Control = C.Y + (C.Height / 2) - (GR_Save_Control.Height / 2);
-            double Pos_Start_Top = C.Y;
-            double Pos_Start_Bottom = C.Y + C.Height;
+            double Center_Control = bounds.Y + (bounds.Height / 2) - (GR_Save_Control.Height / 2);
+            double Pos_Start_Top = bounds.Y;
+            double Pos_Start_Bottom = bounds.Y + bounds.Height;
 
             double Pos_Left = 0;
             double Pos_Top = 0;
             Point Pos = new Point(0, 0);
             // A selection wider than the toolbar always gets the toolbar centred on it. Example:
-            // C.X 200, C.Width 600, toolbar 400 gives 200 + 300 - 200 = 300.
-            if (C.Width > GR_Save_Control.Width)
+            // bounds.X 200, bounds.Width 600, toolbar 400 gives 200 + 300 - 200 = 300.
+            if (bounds.Width > GR_Save_Control.Width)
             {
                 Pos_Left = Left_C;
             }
@@ -308,10 +305,10 @@ namespace Sniptool
 
             // With more than 100 units of room above the selection, the toolbar sits directly
             // above it (top minus toolbar height); otherwise it goes below the selection.
-            if (C.Y > Distance)
+            if (bounds.Y > Distance)
             {
                 Pos_Top = Pos_Start_Top;
-                Pos = new Point(Pos_Left, Pos_Top - height_tex);
+                Pos = new Point(Pos_Left, Pos_Top - toolbar_height);
             }
             else
             {
@@ -320,7 +317,7 @@ namespace Sniptool
 
                 // Near the bottom edge with a narrow selection, the toolbar is centred vertically
                 // on the selection instead, so it stays on screen and close to the shape.
-                if (C.Y + C.Height > Allowed_Rect.Height - Distance && C.Width < GR_Save_Control.Width * 2)
+                if (bounds.Y + bounds.Height > Allowed_Rect.Height - Distance && bounds.Width < GR_Save_Control.Width * 2)
                 {
                     Pos_Top = Center_Control;
                 }
@@ -329,9 +326,9 @@ namespace Sniptool
 
                 // Still near the bottom edge, the toolbar is lifted by its own height so its lower
                 // edge meets the chosen top line rather than hanging past the screen.
-                if (C.Y + C.Height > Allowed_Rect.Height - Distance)
+                if (bounds.Y + bounds.Height > Allowed_Rect.Height - Distance)
                 {
-                    Pos = new Point(Pos_Left, Pos_Top - height_tex);
+                    Pos = new Point(Pos_Left, Pos_Top - toolbar_height);
 
                 }
             }
@@ -341,14 +338,14 @@ namespace Sniptool
 
             // The label shows pixel values, so WPF units are multiplied by DPI_Up_Scale. Example:
             // a width of 400 at a scale of 1.5 shows "W: 600".
-            Screen_Position = "X: " + (C.X * Win32_Helper.DPI_Up_Scale).ToString("#0")
-                + " Y: " + (C.Y * Win32_Helper.DPI_Up_Scale).ToString("#0")
-                + "  -  W: " + (C.Width * Win32_Helper.DPI_Up_Scale).ToString("#0") + " H: " + (C.Height * Win32_Helper.DPI_Up_Scale).ToString("#0");
+            Screen_Position = "X: " + (bounds.X * Win32_Helper.DPI_Up_Scale).ToString("#0")
+                + " Y: " + (bounds.Y * Win32_Helper.DPI_Up_Scale).ToString("#0")
+                + "  -  W: " + (bounds.Width * Win32_Helper.DPI_Up_Scale).ToString("#0") + " H: " + (bounds.Height * Win32_Helper.DPI_Up_Scale).ToString("#0");
             this.lbl_ToolTip.Content = Screen_Position;
         }
 
 
-        private void Quick_Save_Control_MouseMove(object sender, MouseEventArgs e)
+        private void Quick_Save_Window_MouseMove(object sender, MouseEventArgs e)
         {
             // Dragging continues only while the left button is still held, even if the release
             // happened outside the handle.

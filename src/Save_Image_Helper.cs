@@ -53,38 +53,38 @@ namespace Sniptool
 
         public static void Save_Image_Dialog(Bitmap _image, BitmapImage _bitmapImage = null)
         {
-            SaveFileDialog png = new SaveFileDialog();
-            png.Filter = "PNG (*.png)|*.PNG|JPEG (*.jpg)|*.JPG|GIF (*.gif)|*.GIF|BMP (*.bmp)|*.BMP|TIFF (*.tiff)|*.TIFF";
-            png.FilterIndex = Einstellungen.FilterIndex;
-            if (png.ShowDialog() != true || png.FileName == string.Empty)
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.Filter = "PNG (*.png)|*.PNG|JPEG (*.jpg)|*.JPG|GIF (*.gif)|*.GIF|BMP (*.bmp)|*.BMP|TIFF (*.tiff)|*.TIFF";
+            dialog.FilterIndex = Einstellungen.FilterIndex;
+            if (dialog.ShowDialog() != true || dialog.FileName == string.Empty)
             {
                 return;
             }
             try
             {
                 Bitmap bmp = _image ?? To_Bitmap(_bitmapImage);
-                switch (png.FilterIndex)
+                switch (dialog.FilterIndex)
                 {
                     case 2:
                         ImageCodecInfo jpgEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                         EncoderParameters encoderParameters = new EncoderParameters(1);
                         encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        bmp.Save(png.FileName, jpgEncoder, encoderParameters);
+                        bmp.Save(dialog.FileName, jpgEncoder, encoderParameters);
                         break;
                     case 3:
-                        bmp.Save(png.FileName, ImageFormat.Gif);
+                        bmp.Save(dialog.FileName, ImageFormat.Gif);
                         break;
                     case 4:
-                        bmp.Save(png.FileName, ImageFormat.Bmp);
+                        bmp.Save(dialog.FileName, ImageFormat.Bmp);
                         break;
                     case 5:
-                        bmp.Save(png.FileName, ImageFormat.Tiff);
+                        bmp.Save(dialog.FileName, ImageFormat.Tiff);
                         break;
                     default:
-                        bmp.Save(png.FileName, ImageFormat.Png);
+                        bmp.Save(dialog.FileName, ImageFormat.Png);
                         break;
                 }
-                Einstellungen.FilterIndex = png.FilterIndex;
+                Einstellungen.FilterIndex = dialog.FilterIndex;
             }
             catch (Exception) { }
         }
@@ -139,15 +139,15 @@ namespace Sniptool
                 _image.Dispose();
                 _image = null;
 
-                Process printProcess = new Process();
-                printProcess.StartInfo.FileName = "explorer.exe";
-                printProcess.StartInfo.CreateNoWindow = false;
-                printProcess.StartInfo.UseShellExecute = false;
-                printProcess.StartInfo.Arguments = "\"" + tempPath + "\"";
-                printProcess.StartInfo.RedirectStandardOutput = true;
+                Process previewProcess = new Process();
+                previewProcess.StartInfo.FileName = "explorer.exe";
+                previewProcess.StartInfo.CreateNoWindow = false;
+                previewProcess.StartInfo.UseShellExecute = false;
+                previewProcess.StartInfo.Arguments = "\"" + tempPath + "\"";
+                previewProcess.StartInfo.RedirectStandardOutput = true;
 
-                printProcess.Start();
-                printProcess.Dispose();
+                previewProcess.Start();
+                previewProcess.Dispose();
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
         }

@@ -126,9 +126,9 @@ namespace Sniptool {
                                     PointToScreen(System.Windows.Input.Mouse.GetPosition(this)));
                             }
 
-                            MouseDown += HiddenScreenShotWindow_MouseDown;
-                            MouseMove += HiddenScreenShotWindow_MouseMove;
-                            MouseUp += HiddenScreenShotWindow_MouseUp;
+                            MouseDown += Screen_BG_Windows_MouseDown;
+                            MouseMove += Screen_BG_Windows_MouseMove;
+                            MouseUp += Screen_BG_Windows_MouseUp;
 
                             KeyDown += Screen_BG_Windows_KeyDown;
 
@@ -189,17 +189,17 @@ namespace Sniptool {
             }
 
 
-            MouseDown += HiddenScreenShotWindow_MouseDown;
-            MouseMove += HiddenScreenShotWindow_MouseMove;
-            MouseUp += HiddenScreenShotWindow_MouseUp;
+            MouseDown += Screen_BG_Windows_MouseDown;
+            MouseMove += Screen_BG_Windows_MouseMove;
+            MouseUp += Screen_BG_Windows_MouseUp;
 
             KeyDown += Screen_BG_Windows_KeyDown;
         }
 
         public void Clear() {
-            MouseDown -= HiddenScreenShotWindow_MouseDown;
-            MouseMove -= HiddenScreenShotWindow_MouseMove;
-            MouseUp -= HiddenScreenShotWindow_MouseUp;
+            MouseDown -= Screen_BG_Windows_MouseDown;
+            MouseMove -= Screen_BG_Windows_MouseMove;
+            MouseUp -= Screen_BG_Windows_MouseUp;
 
             KeyDown -= Screen_BG_Windows_KeyDown;
 
@@ -337,14 +337,14 @@ namespace Sniptool {
         }
 
         private void BTN_SAVE_MouseDown(object sender, MouseButtonEventArgs e) {
-            var png = new SaveFileDialog();
+            var dialog = new SaveFileDialog();
 
-            png.Filter = "PNG (*.png)|*.PNG|JPEG (*.jpg)|*.JPG|GIF (*.gif)|*.GIF|BMP (*.bmp)|*.BMP|TIFF (*.tiff)|*.TIFF";
-            png.FilterIndex = Einstellungen.FilterIndex;
+            dialog.Filter = "PNG (*.png)|*.PNG|JPEG (*.jpg)|*.JPG|GIF (*.gif)|*.GIF|BMP (*.bmp)|*.BMP|TIFF (*.tiff)|*.TIFF";
+            dialog.FilterIndex = Einstellungen.FilterIndex;
 
-            if (png.ShowDialog() == true) {
+            if (dialog.ShowDialog() == true) {
                 try {
-                    if (png.FileName == string.Empty)
+                    if (dialog.FileName == string.Empty)
                         return;
 
                     ms = new MemoryStream();
@@ -354,11 +354,11 @@ namespace Sniptool {
 
                     _saveBitmap = new Bitmap(ms);
 
-                    if (png.FilterIndex == 1) {
-                        _saveBitmap.Save(png.FileName, ImageFormat.Png);
+                    if (dialog.FilterIndex == 1) {
+                        _saveBitmap.Save(dialog.FileName, ImageFormat.Png);
                     }
 
-                    if (png.FilterIndex == 2) {
+                    if (dialog.FilterIndex == 2) {
                         var jpgEncoder = ImageCodecInfo.GetImageEncoders()
                             .First(c => c.FormatID == ImageFormat.Jpeg.Guid);
 
@@ -368,17 +368,17 @@ namespace Sniptool {
                             }
                         };
 
-                        _saveBitmap.Save(png.FileName, jpgEncoder, encoderParameters);
+                        _saveBitmap.Save(dialog.FileName, jpgEncoder, encoderParameters);
                     }
 
-                    if (png.FilterIndex == 3) {
-                        _saveBitmap.Save(png.FileName, ImageFormat.Gif);
+                    if (dialog.FilterIndex == 3) {
+                        _saveBitmap.Save(dialog.FileName, ImageFormat.Gif);
                     }
-                    if (png.FilterIndex == 4) {
-                        _saveBitmap.Save(png.FileName, ImageFormat.Bmp);
+                    if (dialog.FilterIndex == 4) {
+                        _saveBitmap.Save(dialog.FileName, ImageFormat.Bmp);
                     }
-                    if (png.FilterIndex == 5) {
-                        _saveBitmap.Save(png.FileName, ImageFormat.Tiff);
+                    if (dialog.FilterIndex == 5) {
+                        _saveBitmap.Save(dialog.FileName, ImageFormat.Tiff);
                     }
 
                     _saveBitmap.Dispose();
@@ -386,7 +386,7 @@ namespace Sniptool {
                     ms.Dispose();
                     ms.Close();
 
-                    Einstellungen.FilterIndex = png.FilterIndex;
+                    Einstellungen.FilterIndex = dialog.FilterIndex;
 
                     Screenshot_Finished?.Invoke(this, null);
                 } catch (Exception ex) {
@@ -714,7 +714,7 @@ namespace Sniptool {
             gp = null;
         }
 
-        private void HiddenScreenShotWindow_MouseUp(object sender, MouseButtonEventArgs e) {
+        private void Screen_BG_Windows_MouseUp(object sender, MouseButtonEventArgs e) {
             if (AktiveControl == null)
                 return;
             if (AktiveControl.get_Pos().Width < 5 || AktiveControl.get_Pos().Height < 5) {
@@ -733,7 +733,7 @@ namespace Sniptool {
             Screenshot = true;
         }
 
-        private void HiddenScreenShotWindow_MouseMove(object sender, MouseEventArgs e) {
+        private void Screen_BG_Windows_MouseMove(object sender, MouseEventArgs e) {
             if (AktiveControl == null)
                 return;
 
@@ -745,7 +745,7 @@ namespace Sniptool {
             AktiveControl.Screen_MouseMove(sender, e);
         }
 
-        private void HiddenScreenShotWindow_MouseDown(object sender, MouseButtonEventArgs e) {
+        private void Screen_BG_Windows_MouseDown(object sender, MouseButtonEventArgs e) {
             if (AktiveControl == null)
                 return;
 

@@ -111,9 +111,9 @@ namespace Sniptool
 
                 // Sort windows by area, smallest first. Select_Active_Rect then meets the
                 // innermost candidates first when it picks the smallest window at the top Z-index.
-                Comparer<Size> comp3 = Comparer<Size>.Create((s1, s2) => (s1.Width * s1.Height).CompareTo(s2.Width * s2.Height));
+                Comparer<Size> by_area = Comparer<Size>.Create((s1, s2) => (s1.Width * s1.Height).CompareTo(s2.Width * s2.Height));
 
-                List_Rect = List_Rect.OrderBy(p => p.Size, comp3).ToList();
+                List_Rect = List_Rect.OrderBy(p => p.Size, by_area).ToList();
             };
 
             timer.Interval = new TimeSpan(0, 0, 0, 0, line_animation_speed);
@@ -313,8 +313,7 @@ namespace Sniptool
                 return;
 
             //Sucht nach Fenstern die den Punkt überlappen, der der Mousercursor hat
-            Point Point_Abfrage = e;
-            Cursor_Position = new Rect(Point_Abfrage.X, Point_Abfrage.Y, 1, 1);
+            Cursor_Position = new Rect(e.X, e.Y, 1, 1);
             foreach (var s in List_Rect)
             {
                 if (Cursor_Position.IntersectsWith(s.Rect))
@@ -332,11 +331,11 @@ namespace Sniptool
             int Z = active_rect.Max(c => c.Z_Index);
 
             //Sucht das Kleinste Fenster mit dem höchsten Z-Index
-            Comparer<Size> comp1 = Comparer<Size>.Create((s1, s2) => (s1.Width * s1.Height).CompareTo(s2.Width * s2.Height));
+            Comparer<Size> by_area = Comparer<Size>.Create((s1, s2) => (s1.Width * s1.Height).CompareTo(s2.Width * s2.Height));
 
             // After this sort, the first entry whose Z_Index reaches the maximum is the smallest
             // window among the topmost ones under the cursor.
-            active_rect = active_rect.OrderBy(b => b.Size, comp1).ToList();
+            active_rect = active_rect.OrderBy(b => b.Size, by_area).ToList();
 
             foreach (var s in active_rect)
             {
@@ -529,22 +528,22 @@ namespace Sniptool
         //Gibt zurück ob Screenshots mit dem Fensternamen erlaubt sind
         private bool Allow_Window(string window_class)
         {
-            bool flag_1 = true;
+            bool allowed = true;
             foreach (var s in Window_List)
             {
                 // Matching is by substring, so any class name that contains a listed entry is
                 // excluded.
                 if (window_class.Contains(s))
                 {
-                    flag_1 = false;
+                    allowed = false;
                     break;
                 }
                 else
                 {
-                    flag_1 = true;
+                    allowed = true;
                 }
             }
-            return flag_1;
+            return allowed;
         }
 
         //Sucht nach allen Fenstern und schreibt sie in die Liste
@@ -596,15 +595,10 @@ namespace Sniptool
                     Win32_Helper.DwmGetWindowAttribute(window, Win32_Helper.DwmWindowAttribute.DWMWA_EXTENDED_FRAME_BOUNDS, out rec, System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32_Helper.RECT)));
                 }
 
-                var X = (double)rec.Left;
-                var Y = (double)rec.Top;
-                // RECT carries right and bottom edges, not sizes. They are used as the second
-                // corner of the rectangle.
-                var Width = (double)rec.Right;
-                var Height = (double)rec.Bottom;
-
-                Point Point1 = new Point(X, Y);
-                Point Point2 = new Point(Width, Height);
+                // RECT carries right and bottom edges, which give the second corner of the
+                // rectangle.
+                Point Point1 = new Point(rec.Left, rec.Top);
+                Point Point2 = new Point(rec.Right, rec.Bottom);
 
                 // Convert screen pixels into this control's coordinates, so the stored rectangles
                 // match the mouse points passed in.

@@ -93,21 +93,21 @@ namespace Sniptool
             Init_Window();
             int GES_Max_Size = 450;
             int height_lbl_path = 50;
-            double x = 1;
+            double scale = 1;
             if (screenshot.Width > screenshot.Height)
             {
                 // screenshot.Width is a double, so this division is not integer division. For a
-                // 900x300 image, x is 450/900 = 0.5.
-                x = screenshot.Width > GES_Max_Size ? GES_Max_Size / screenshot.Width : 1;
+                // 900x300 image, scale is 450/900 = 0.5.
+                scale = screenshot.Width > GES_Max_Size ? GES_Max_Size / screenshot.Width : 1;
             }
             else
             {
-                x = screenshot.Height > GES_Max_Size ? GES_Max_Size / screenshot.Height : 1;
+                scale = screenshot.Height > GES_Max_Size ? GES_Max_Size / screenshot.Height : 1;
             }
             // The margins are scaled along with the image. For 900x300 with zero margins, the
             // window is 450 wide and 150 + 50 = 200 high, with the 50 reserved for the path row.
-            Width = (screenshot.Width + Prev_Image.Margin.Left + Prev_Image.Margin.Right) * x;
-            Height = (screenshot.Height + Prev_Image.Margin.Top + Prev_Image.Margin.Bottom) * x + height_lbl_path;
+            Width = (screenshot.Width + Prev_Image.Margin.Left + Prev_Image.Margin.Right) * scale;
+            Height = (screenshot.Height + Prev_Image.Margin.Top + Prev_Image.Margin.Bottom) * scale + height_lbl_path;
             // Places the window 5 units from the right edge and 45 from the bottom of the primary
             // screen, in WPF device-independent units.
             Left = SystemParameters.PrimaryScreenWidth - Width - 5;
@@ -123,12 +123,12 @@ namespace Sniptool
                 Prev_Image.Stretch = System.Windows.Media.Stretch.None;
             }
             Prev_Image.Source = screenshot;
-            string Background_folder = System.IO.Path.Combine(Einstellungen.Sniptool_Folder, "AutoSave");
-            if (!Directory.Exists(Background_folder))
+            string AutoSave_folder = System.IO.Path.Combine(Einstellungen.Sniptool_Folder, "AutoSave");
+            if (!Directory.Exists(AutoSave_folder))
             {
-                Directory.CreateDirectory(Background_folder);
+                Directory.CreateDirectory(AutoSave_folder);
             }
-            string folder = Background_folder + "/" + DateTime.Now.ToShortDateString();
+            string folder = AutoSave_folder + "/" + DateTime.Now.ToShortDateString();
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
