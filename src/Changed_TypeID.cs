@@ -19,10 +19,10 @@ namespace Sniptool
         /// <summary>
         /// Index is not set here and stays 0 until assigned.
         /// </summary>
-        public Changed_TypeID(int id, string contorl_type, Change_Type change_type, int changed_id)
+        public Changed_TypeID(int id, string control_type, Change_Type change_type, int changed_id)
         {
             ID = id;
-            Control_Type = contorl_type;
+            Control_Type = control_type;
             Changed_Type = change_type;
             Changed_ID = changed_id;
         }

@@ -50,7 +50,7 @@ namespace Sniptool
             //Another way to Scale
             if (Win32_Helper.DPI_Up_Scale != 1)
             {
-                STP_Colors.LayoutTransform = new ScaleTransform(1 * 0.96, 1 * 0.96);
+                STP_Colors.LayoutTransform = new ScaleTransform(0.96, 0.96);
             }
         }
 
@@ -59,7 +59,7 @@ namespace Sniptool
         #region "-----Events----"
 
         //color_clicked
-        private void Ellipse_MouseDown(object sender, MouseButtonEventArgs e)
+        private void Color_MouseDown(object sender, MouseButtonEventArgs e)
         {
             Rectangle rect = sender as Rectangle;
             this.Color = rect.Fill;
@@ -73,7 +73,7 @@ namespace Sniptool
         }
 
         //drawing_slider
-        private void Slider_Size_ValueChanged_1(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void Slider_Size_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             this.Preview_Line.StrokeThickness = Slider_Size.Value;
             if (this.Preview_Ellipse.Visibility == Visibility.Visible)
@@ -84,14 +84,14 @@ namespace Sniptool
         }
 
         //color_mouse_enter
-        private void Ellipse_MouseMove(object sender, MouseEventArgs e)
+        private void Color_MouseMove(object sender, MouseEventArgs e)
         {
             (sender as Rectangle).Stroke = Brushes.Black;
             (sender as Rectangle).StrokeThickness = 1;
         }
 
         //color_mouse_leave
-        private void Ellipse_MouseLeave(object sender, MouseEventArgs e)
+        private void Color_MouseLeave(object sender, MouseEventArgs e)
         {
             (sender as Rectangle).Stroke = OnMouseMove_Color;
             (sender as Rectangle).StrokeThickness = 1;

@@ -39,15 +39,15 @@ namespace Sniptool
 
 
 
-                RenderTargetBitmap targetWatermaskBM = new RenderTargetBitmap(pixel_width, pixel_height, Win32_Helper.DPI, Win32_Helper.DPI, PixelFormats.Default);
-                targetWatermaskBM.Render(wmc);
+                RenderTargetBitmap targetWatermarkBM = new RenderTargetBitmap(pixel_width, pixel_height, Win32_Helper.DPI, Win32_Helper.DPI, PixelFormats.Default);
+                targetWatermarkBM.Render(wmc);
 
                 DrawingVisual drawingVisual = new DrawingVisual();
 
                 using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                 {
                     drawingContext.DrawImage(screenshot, new Rect(0, 0, width_with_dpi, height_with_dpi));
-                    drawingContext.DrawImage(targetWatermaskBM, new Rect(0, 0, width_with_dpi, height_with_dpi));
+                    drawingContext.DrawImage(targetWatermarkBM, new Rect(0, 0, width_with_dpi, height_with_dpi));
                     drawingContext.Close();
                 }
 
@@ -72,7 +72,7 @@ namespace Sniptool
                 ms = null;
 
                 wmc = null;
-                targetWatermaskBM = null;
+                targetWatermarkBM = null;
                 drawingVisual = null;
                 targetScreenshotBM = null;
 

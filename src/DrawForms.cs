@@ -151,7 +151,7 @@ namespace Sniptool
                 // C, D, E covers the round end cap of the line.
                 ctx.BeginFigure(B, true /* is filled */, true /* is closed; in this case it doesn't matter */ );
 
-                var pts = new PointCollection { (C), D, E };
+                var pts = new PointCollection { C, D, E };
                 ctx.PolyLineTo(pts, true , true);
             }
             geo.Freeze();
@@ -236,15 +236,13 @@ namespace Sniptool
             double Item_PosX = Canvas.GetLeft(this);
             double Item_PosY = Canvas.GetTop(this);
 
-            // Arrow_PosY and Arrow_PosY2 hold the X coordinates and Arrowt_PosX and Arrowt_PosX2
-            // the Y coordinates, and they are combined that way below.
-            double Arrow_PosY = (int)Math.Round(pos_rect_1.X, 2);
-            double Arrow_PosY2 = (int)Math.Round(pos_rect_2.X, 2);
-            double Arrowt_PosX = (int)Math.Round(pos_rect_1.Y, 2);
-            double Arrowt_PosX2 = (int)Math.Round(pos_rect_2.Y, 2);
+            double Arrow_PosX = (int)Math.Round(pos_rect_1.X, 2);
+            double Arrow_PosX2 = (int)Math.Round(pos_rect_2.X, 2);
+            double Arrow_PosY = (int)Math.Round(pos_rect_1.Y, 2);
+            double Arrow_PosY2 = (int)Math.Round(pos_rect_2.Y, 2);
 
-            Point Point1 = new Point(Arrow_PosY + Item_PosX, Arrowt_PosX + Item_PosY);
-            Point Point2 = new Point(Arrow_PosY2 + Item_PosX, Arrowt_PosX2 + Item_PosY);
+            Point Point1 = new Point(Arrow_PosX + Item_PosX, Arrow_PosY + Item_PosY);
+            Point Point2 = new Point(Arrow_PosX2 + Item_PosX, Arrow_PosY2 + Item_PosY);
 
             var rect = new Rect(Point1, Point2);
             Rect_Widht = rect.Width;

@@ -22,10 +22,9 @@ namespace Sniptool
         private String Text;
         private Rect bg_rect;
         /// <summary>
-        /// Used as the circle's diameter, not its radius: bg_rect is Drawtool_Radius wide and the
-        /// ellipse radius is half of that.
+        /// bg_rect is Drawtool_Diameter wide and the ellipse radius is half of that.
         /// </summary>
-        private double Drawtool_Radius = 25;
+        private double Drawtool_Diameter = 25;
         public DrawNumber(DrawType type, Brush color, double pensize, Size size)
         {
             AktiveType = type;
@@ -36,7 +35,7 @@ namespace Sniptool
             Size = size;
             // Unlike DrawForms, the pen size is used without DPI scaling, and the diameter is five
             // pen widths, e.g. pen 4 gives a 20-unit circle.
-            Drawtool_Radius = pensize * 5;
+            Drawtool_Diameter = pensize * 5;
             isFinisched = false;
            
             // If Last_Number is 3, this marker shows 4.
@@ -188,11 +187,11 @@ namespace Sniptool
             {
                 // bg_rect is rebuilt on every render, so getSize always reflects the latest center
                 // and diameter.
-                bg_rect = new Rect(Center_Point.X - Drawtool_Radius / 2, Center_Point.Y - Drawtool_Radius / 2, Drawtool_Radius, Drawtool_Radius);
+                bg_rect = new Rect(Center_Point.X - Drawtool_Diameter / 2, Center_Point.Y - Drawtool_Diameter / 2, Drawtool_Diameter, Drawtool_Diameter);
                 drawingContext.DrawEllipse(Brushes.White, new Pen(Stift.Brush, 2), Center_Point, bg_rect.Width / 2, bg_rect.Height / 2);
                 // Text height is half the diameter, and it is centered by subtracting half its
                 // measured width and height from the center.
-                txt = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial"), Drawtool_Radius / 2, Stift.Brush);
+                txt = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial"), Drawtool_Diameter / 2, Stift.Brush);
                 txt.SetFontWeight(FontWeights.Bold);
                 drawingContext.DrawText(txt, new Point((Center_Point.X - txt.Width / 2), (Center_Point.Y - txt.Height / 2)));
             }
@@ -202,9 +201,9 @@ namespace Sniptool
             if (AktiveType == DrawType.FillNumber)
             {
 
-                bg_rect = new Rect(Center_Point.X - Drawtool_Radius / 2, Center_Point.Y - Drawtool_Radius / 2, Drawtool_Radius, Drawtool_Radius);
+                bg_rect = new Rect(Center_Point.X - Drawtool_Diameter / 2, Center_Point.Y - Drawtool_Diameter / 2, Drawtool_Diameter, Drawtool_Diameter);
                 drawingContext.DrawEllipse(Stift.Brush, null, Center_Point, bg_rect.Width / 2, bg_rect.Height / 2);
-                txt = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("ArialBlack"), Drawtool_Radius / 2, Brushes.White);
+                txt = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("ArialBlack"), Drawtool_Diameter / 2, Brushes.White);
                 txt.SetFontWeight(FontWeights.Bold);
                 drawingContext.DrawText(txt, new Point((Center_Point.X - txt.Width / 2), (Center_Point.Y - txt.Height / 2)));
             }

@@ -127,9 +127,9 @@ namespace Sniptool
         /// </summary>
         public static void Rotate_Center_Position(MoveControl AktiveControl, System.Windows.Point centerPoint)
         {
-            Rect htr = new Rect(AktiveControl.point_1, AktiveControl.point_2);
-            AktiveControl.point_1 = new System.Windows.Point(centerPoint.X - htr.Width / 2, centerPoint.Y - htr.Height / 2);
-            AktiveControl.point_2 = new System.Windows.Point(AktiveControl.point_1.X + htr.Width, AktiveControl.point_1.Y + htr.Height);
+            Rect bounds = new Rect(AktiveControl.point_1, AktiveControl.point_2);
+            AktiveControl.point_1 = new System.Windows.Point(centerPoint.X - bounds.Width / 2, centerPoint.Y - bounds.Height / 2);
+            AktiveControl.point_2 = new System.Windows.Point(AktiveControl.point_1.X + bounds.Width, AktiveControl.point_1.Y + bounds.Height);
             AktiveControl.Update_Position();
         }
         /// <summary>
@@ -299,19 +299,17 @@ namespace Sniptool
             // would fall through.
             drawingContext.DrawRectangle(System.Windows.Media.Brushes.Transparent, null, new Rect(0, 0, RenderSize.Width, RenderSize.Height));
 
-            int CanvasX = 0;
-            int CanvasY = 0;
-            int posx_1 = (int)(pos_1.X - CanvasX);
-            int posy_1 = (int)(pos_1.Y - CanvasY);
-            int posx_2 = (int)(pos_2.X - CanvasX);
-            int posy_2 = (int)(pos_2.Y - CanvasY);
+            int posx_1 = (int)pos_1.X;
+            int posy_1 = (int)pos_1.Y;
+            int posx_2 = (int)pos_2.X;
+            int posy_2 = (int)pos_2.Y;
 
             if (move)
             {
-                Rect htr = new Rect(new System.Windows.Point(posx_1, posy_1), new System.Windows.Point(posx_2, posy_2));
+                Rect area = new Rect(new System.Windows.Point(posx_1, posy_1), new System.Windows.Point(posx_2, posy_2));
                 // The pen width is scaled down so the outline stays one device pixel wide at any
                 // DPI.
-                drawingContext.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.Gray, 1 * Win32_Helper.DPI_Down_Scale), htr);
+                drawingContext.DrawRectangle(null, new System.Windows.Media.Pen(System.Windows.Media.Brushes.Gray, Win32_Helper.DPI_Down_Scale), area);
             }
         }
     }

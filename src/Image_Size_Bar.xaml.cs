@@ -118,15 +118,13 @@ namespace Sniptool
 
         private double Get_Scale_Height()
         {
-            double scale = (double)(New_Width / AktiveSize.Width);
-            double h = (double)(AktiveSize.Height * scale);
-            return h;
+            double scale = New_Width / AktiveSize.Width;
+            return AktiveSize.Height * scale;
         }
         private double Get_Scale_Width()
         {
-            double scale = (double)(New_Height / AktiveSize.Height);
-            double w = (double)(AktiveSize.Width * scale);
-            return w;
+            double scale = New_Height / AktiveSize.Height;
+            return AktiveSize.Width * scale;
         }
         public Size Get_NEW_Size()
         {

@@ -77,9 +77,9 @@ namespace Sniptool
             RenderOptions.SetBitmapScalingMode(BG_Grid, BitmapScalingMode.LowQuality);
             RenderOptions.SetEdgeMode(BG_Grid, EdgeMode.Unspecified);
 
-            Closing += ScreenShotWindow_Closing;
-            KeyDown += ScreenShotWindow_KeyDown;
-            Loaded += ScreenShotWindow_Loaded;
+            Closing += Editor_Window_Closing;
+            KeyDown += Editor_Window_KeyDown;
+            Loaded += Editor_Window_Loaded;
             MouseRightButtonDown += Editor_Window_MouseRightButtonDown;
             SizeChanged += Editor_Window_SizeChanged;
             LayoutUpdated += Editor_Window_LayoutUpdated;
@@ -104,29 +104,29 @@ namespace Sniptool
             Menu_Control.BTN_REDO.MouseDown += BTN_REDO_MouseDown;
 
             Menu_Control.BTN_COPY.MouseDown += BTN_COPY_MouseDown;
-            Menu_Control.BTN_COPY.MouseMove += BTN_COPY_MouseMove;
-            Menu_Control.BTN_COPY.MouseLeave += BTN_COPY_MouseLeave;
-            Menu_Control.BTN_COPY.MouseWheel += BTN_COPY_MouseWheel;
+            Menu_Control.BTN_COPY.MouseMove += BTN_EXPORT_MouseMove;
+            Menu_Control.BTN_COPY.MouseLeave += BTN_EXPORT_MouseLeave;
+            Menu_Control.BTN_COPY.MouseWheel += BTN_EXPORT_MouseWheel;
 
             Menu_Control.BTN_SAVE.MouseDown += BTN_SAVE_MouseDown;
-            Menu_Control.BTN_SAVE.MouseMove += BTN_COPY_MouseMove;
-            Menu_Control.BTN_SAVE.MouseLeave += BTN_COPY_MouseLeave;
-            Menu_Control.BTN_SAVE.MouseWheel += BTN_COPY_MouseWheel;
+            Menu_Control.BTN_SAVE.MouseMove += BTN_EXPORT_MouseMove;
+            Menu_Control.BTN_SAVE.MouseLeave += BTN_EXPORT_MouseLeave;
+            Menu_Control.BTN_SAVE.MouseWheel += BTN_EXPORT_MouseWheel;
 
             Menu_Control.BTN_PRINT.MouseDown += BTN_PRINT_MouseDown;
-            Menu_Control.BTN_PRINT.MouseMove += BTN_COPY_MouseMove;
-            Menu_Control.BTN_PRINT.MouseLeave += BTN_COPY_MouseLeave;
-            Menu_Control.BTN_PRINT.MouseWheel += BTN_COPY_MouseWheel;
+            Menu_Control.BTN_PRINT.MouseMove += BTN_EXPORT_MouseMove;
+            Menu_Control.BTN_PRINT.MouseLeave += BTN_EXPORT_MouseLeave;
+            Menu_Control.BTN_PRINT.MouseWheel += BTN_EXPORT_MouseWheel;
 
             Menu_Control.BTN_SHOW_SHARE.MouseDown += BTN_SHOW_SHARE_MouseDown;
-            Menu_Control.BTN_SHOW_SHARE.MouseMove += BTN_COPY_MouseMove;
-            Menu_Control.BTN_SHOW_SHARE.MouseLeave += BTN_COPY_MouseLeave;
-            Menu_Control.BTN_SHOW_SHARE.MouseWheel += BTN_COPY_MouseWheel;
+            Menu_Control.BTN_SHOW_SHARE.MouseMove += BTN_EXPORT_MouseMove;
+            Menu_Control.BTN_SHOW_SHARE.MouseLeave += BTN_EXPORT_MouseLeave;
+            Menu_Control.BTN_SHOW_SHARE.MouseWheel += BTN_EXPORT_MouseWheel;
 
             Menu_Control.BTN_UPLOAD.MouseDown += BTN_UPLOAD_MouseDown;
-            Menu_Control.BTN_UPLOAD.MouseMove += BTN_COPY_MouseMove;
-            Menu_Control.BTN_UPLOAD.MouseLeave += BTN_COPY_MouseLeave;
-            Menu_Control.BTN_UPLOAD.MouseWheel += BTN_COPY_MouseWheel;
+            Menu_Control.BTN_UPLOAD.MouseMove += BTN_EXPORT_MouseMove;
+            Menu_Control.BTN_UPLOAD.MouseLeave += BTN_EXPORT_MouseLeave;
+            Menu_Control.BTN_UPLOAD.MouseWheel += BTN_EXPORT_MouseWheel;
 
             Menu_Control.BTN_DELETE.MouseDown += BTN_DELETE_MouseDown;
 
@@ -225,12 +225,12 @@ namespace Sniptool
 
             Change_Color_Design(Einstellungen.Theme_BackgroundColor, Einstellungen.ButtonForegroundColor, Einstellungen.ButtonActiveForegroundColor);
 
-            BTB_BG_CHANGE.Load(BG_Grid);
+            BTN_BG_CHANGE.Load(BG_Grid);
             // The background is only applied once content has rendered, so the canvas already has
             // its real size when it is drawn.
             ContentRendered += new EventHandler(delegate
             {
-                BTB_BG_CHANGE.Set_Background(Editor_Settings.Background_Setting.BG_Count);
+                BTN_BG_CHANGE.Set_Background(Editor_Settings.Background_Setting.BG_Count);
             });
 
             // Starts in a neutral state: no tool, no active control, and the draw tools options
@@ -351,7 +351,7 @@ namespace Sniptool
         /// Saves the project (if auto-save is on), the window position, and the current colour and
         /// size of every tool, so the next editor opens with the same settings.
         /// </summary>
-        private void ScreenShotWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Editor_Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (Einstellungen.Auto_History_Save)
             {
@@ -372,7 +372,7 @@ namespace Sniptool
             Editor_Settings.Number = new DrawTool_Settings(DrawTools_Optionen_Control.BTN_NUMBER.Color, DrawTools_Optionen_Control.BTN_NUMBER.DrawSize);
             Editor_Settings.Filled_Number = new DrawTool_Settings(DrawTools_Optionen_Control.BTN_FILL_NUMBER.Color, DrawTools_Optionen_Control.BTN_FILL_NUMBER.DrawSize);
             Editor_Settings.Text_Setting = new Text_Settings(Text_Optionen_Control.Aktive_Size, Text_Optionen_Control.Aktive_Font.ToString(), Text_Optionen_Control.Aktive_aligment, Text_Optionen_Control.ForeGroundColor, Text_Optionen_Control.BackGroundColor);
-            Editor_Settings.Background_Setting = new Background_Settings(BTB_BG_CHANGE.Counter);
+            Editor_Settings.Background_Setting = new Background_Settings(BTN_BG_CHANGE.Counter);
             Editor_Settings.Save_Settings();
         }
         private void BTN_OPEN_FOLDER_MouseDown(object sender, MouseButtonEventArgs e)
@@ -416,7 +416,7 @@ namespace Sniptool
             Windows_Helper.Open_Upload(this);
         }
 
-        private void ScreenShotWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Editor_Window_Loaded(object sender, RoutedEventArgs e)
         {
             Open_With();
             // On the very first start, the XAML default size and position are kept.
@@ -887,7 +887,7 @@ namespace Sniptool
         /// Handles Ctrl+V paste, Ctrl+C copy, Escape, Delete, number keys for the number tool, and
         /// Ctrl+Z, Ctrl+Y, Ctrl+H and Ctrl+S. Only the left Ctrl key is checked.
         /// </summary>
-        private void ScreenShotWindow_KeyDown(object sender, KeyEventArgs e)
+        private void Editor_Window_KeyDown(object sender, KeyEventArgs e)
         {
 
             if (Keyboard.IsKeyDown(Key.LeftCtrl))
@@ -1084,7 +1084,7 @@ namespace Sniptool
             if (!Can_Save_Project())
                 return;
 
-            string Path = Einstellungen.Sniptool_Folder + @"/History_Folder";
+            string Path = Einstellungen.History_Folder;
             string Save_Path;
 
             if (Einstellungen.Loadet_Path != string.Empty)
@@ -1222,8 +1222,8 @@ namespace Sniptool
 
                 // The points are saved first because Add_Image sets them from the image, and the
                 // loaded corner positions must win.
-                Point t = load_Control.point_1;
-                Point p = load_Control.point_2;
+                Point saved_point_1 = load_Control.point_1;
+                Point saved_point_2 = load_Control.point_2;
 
                 Aktive_Control = load_Control;
                 Aktive_Control.Set_Comment(load_Control.Comment_Text);
@@ -1231,8 +1231,8 @@ namespace Sniptool
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
-                Aktive_Control.point_1 = t;
-                Aktive_Control.point_2 = p;
+                Aktive_Control.point_1 = saved_point_1;
+                Aktive_Control.point_2 = saved_point_2;
 
                 Aktive_Control.Update_Position();
 
@@ -1483,26 +1483,26 @@ namespace Sniptool
                 double h = (int)Math.Floor(Finish_Image_Size.Height * Win32_Helper.DPI_Up_Scale);
 
                 int abstand = (int)Math.Floor(Einstellungen.Abstand * Win32_Helper.DPI_Up_Scale);
-                double WIDTH = w + abstand * 2 * Win32_Helper.DPI_Up_Scale;
+                double width = w + abstand * 2 * Win32_Helper.DPI_Up_Scale;
                 h = h + abstand * 2 * Win32_Helper.DPI_Up_Scale;
 
-                RenderTargetBitmap test = new RenderTargetBitmap((int)WIDTH, (int)h, Win32_Helper.DPI, Win32_Helper.DPI, System.Windows.Media.PixelFormats.Pbgra32);
+                RenderTargetBitmap render = new RenderTargetBitmap((int)width, (int)h, Win32_Helper.DPI, Win32_Helper.DPI, System.Windows.Media.PixelFormats.Pbgra32);
 
                 // The canvas is measured and arranged again so the render uses the layout after
                 // normalising.
                 BG_Grid.Measure(BG_Grid.RenderSize);
                 BG_Grid.Arrange(new Rect(0, 0, BG_Grid.RenderSize.Width, BG_Grid.RenderSize.Height));
-                test.Render(BG_Grid);
+                render.Render(BG_Grid);
 
 
-                PngBitmapEncoder pngImage = new PngBitmapEncoder
+                PngBitmapEncoder encoder = new PngBitmapEncoder
                 {
                     Interlace = PngInterlaceOption.Off
                 };
-                pngImage.Frames.Add(BitmapFrame.Create(test));
+                encoder.Frames.Add(BitmapFrame.Create(render));
 
                 MemoryStream memoryStream = new MemoryStream();
-                pngImage.Save(memoryStream);
+                encoder.Save(memoryStream);
                 // A copy, because a bitmap read from a stream needs that stream for its lifetime.
                 using (Bitmap rendered = new Bitmap(memoryStream))
                 {
@@ -1513,9 +1513,9 @@ namespace Sniptool
                 memoryStream.Dispose();
                 memoryStream = null;
 
-                test = null;
+                render = null;
 
-                pngImage.Frames.Clear();
+                encoder.Frames.Clear();
 
                 move.NormalisizeToInt(false);
 
@@ -1532,7 +1532,7 @@ namespace Sniptool
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message.ToString());
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 
@@ -1948,10 +1948,7 @@ namespace Sniptool
 
             if (Win_Sticker_Explorer.Sticker != null)
             {
-                if (Win_Sticker_Explorer.Sticker != null)
-                {
-                    Add_Image_Control(Win_Sticker_Explorer.Sticker);
-                }
+                Add_Image_Control(Win_Sticker_Explorer.Sticker);
             }
             // The category is remembered even when the dialog was closed without choosing a
             // sticker.
@@ -2019,9 +2016,9 @@ namespace Sniptool
 
                 Aktive_Control = load_Control;
 
-                Rect size = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
+                Rect area = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
 
-                Aktive_Control.Add_Effect_Image(true, false, false, size);
+                Aktive_Control.Add_Effect_Image(true, false, false, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2033,9 +2030,9 @@ namespace Sniptool
 
                 Aktive_Control = new MoveControl();
 
-                Rect size = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
+                Rect area = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
                     Eingabe_PixelBlur.PositionSize.Width, Eingabe_PixelBlur.PositionSize.Height);
-                Aktive_Control.Add_Effect_Image(true, false, false, size);
+                Aktive_Control.Add_Effect_Image(true, false, false, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2127,8 +2124,8 @@ namespace Sniptool
 
                 Aktive_Control = load_Control;
 
-                Rect size = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
-                Aktive_Control.Add_Effect_Image(false, true, false, size);
+                Rect area = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
+                Aktive_Control.Add_Effect_Image(false, true, false, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2140,10 +2137,10 @@ namespace Sniptool
 
                 Aktive_Control = new MoveControl();
 
-                Rect size = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
+                Rect area = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
                     Eingabe_PixelBlur.PositionSize.Width, Eingabe_PixelBlur.PositionSize.Height);
 
-                Aktive_Control.Add_Effect_Image(false, true, false, size);
+                Aktive_Control.Add_Effect_Image(false, true, false, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2241,9 +2238,9 @@ namespace Sniptool
 
                 Aktive_Control = load_Control;
 
-                Rect size = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
+                Rect area = new Rect(load_Control.point_1.X + Scroll_Bar.HorizontalOffset, load_Control.point_1.Y + Scroll_Bar.VerticalOffset, load_Control.point_2.X - load_Control.point_1.X, load_Control.point_2.Y - load_Control.point_1.Y);
 
-                Aktive_Control.Add_Effect_Image(false, false, true, size);
+                Aktive_Control.Add_Effect_Image(false, false, true, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2253,9 +2250,9 @@ namespace Sniptool
             {
                 Aktive_Control = new MoveControl();
 
-                Rect size = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
+                Rect area = new Rect(Eingabe_PixelBlur.PositionSize.X + Scroll_Bar.HorizontalOffset, Eingabe_PixelBlur.PositionSize.Y + Scroll_Bar.VerticalOffset,
                     Eingabe_PixelBlur.PositionSize.Width, Eingabe_PixelBlur.PositionSize.Height);
-                Aktive_Control.Add_Effect_Image(false, false, true, size);
+                Aktive_Control.Add_Effect_Image(false, false, true, area);
 
                 Aktive_Control.MouseDown += new MouseButtonEventHandler(Aktive_Control_MouseDown);
 
@@ -2762,9 +2759,9 @@ namespace Sniptool
         {
             Clear_DrawArea();
 
-            Closing -= ScreenShotWindow_Closing;
-            KeyDown -= ScreenShotWindow_KeyDown;
-            Loaded -= ScreenShotWindow_Loaded;
+            Closing -= Editor_Window_Closing;
+            KeyDown -= Editor_Window_KeyDown;
+            Loaded -= Editor_Window_Loaded;
             MouseRightButtonDown -= Editor_Window_MouseRightButtonDown;
             SizeChanged -= Editor_Window_SizeChanged;
             LayoutUpdated -= Editor_Window_LayoutUpdated;
@@ -2850,13 +2847,13 @@ namespace Sniptool
 
         }
 
-        private void BTN_COPY_MouseMove(object sender, MouseEventArgs e)
+        private void BTN_EXPORT_MouseMove(object sender, MouseEventArgs e)
         {
             if (Save_Rect.Visibility == Visibility.Visible) return;
             ShowPreviewSave(true);
         }
 
-        private void BTN_COPY_MouseLeave(object sender, MouseEventArgs e)
+        private void BTN_EXPORT_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Save_Rect.Visibility == Visibility.Visible)
                 ShowPreviewSave(false);
@@ -2866,7 +2863,7 @@ namespace Sniptool
         /// Each wheel notch changes the export margin by 5. The check comes before the step, so the
         /// margin stays between 0 and 80 while it starts at a multiple of 5.
         /// </summary>
-        private void BTN_COPY_MouseWheel(object sender, MouseWheelEventArgs e)
+        private void BTN_EXPORT_MouseWheel(object sender, MouseWheelEventArgs e)
         {
 
             int value = 5;
