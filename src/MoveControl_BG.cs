@@ -48,11 +48,11 @@ namespace Sniptool
             // Each arrow figure starts at the center of Aktive_Rectangle, truncated to whole
             // pixels, e.g. a 101x40 rect gives (50,20); the rounded rectangle drawn last covers
             // that start point.
-            Point A = new Point((int)(Aktive_Rectangle.Width / 2), (int)(Aktive_Rectangle.Height / 2));
+            Point center = new Point((int)(Aktive_Rectangle.Width / 2), (int)(Aktive_Rectangle.Height / 2));
             StreamGeometry Left_Geometry = new StreamGeometry();
             using (StreamGeometryContext sgc = Left_Geometry.Open())
             {
-                sgc.BeginFigure(A, true , true );
+                sgc.BeginFigure(center, true, true);
                 PointCollection points = new PointCollection();
                 // The arrow base spans the middle third of the side, e.g. height 90 gives a base
                 // from y=30 to y=60.
@@ -66,7 +66,7 @@ namespace Sniptool
             StreamGeometry Top_Geometry = new StreamGeometry();
             using (StreamGeometryContext sgc = Top_Geometry.Open())
             {
-                sgc.BeginFigure(A, true, true);
+                sgc.BeginFigure(center, true, true);
                 PointCollection points = new PointCollection();
                 double size = RenderSize.Width / 3;
                 points.Add(new Point(size, 0));
@@ -78,7 +78,7 @@ namespace Sniptool
             StreamGeometry Right_Geometry = new StreamGeometry();
             using (StreamGeometryContext sgc = Right_Geometry.Open())
             {
-                sgc.BeginFigure(A, true, true);
+                sgc.BeginFigure(center, true, true);
                 PointCollection points = new PointCollection();
                 double size = RenderSize.Height / 3;
                 points.Add(new Point(RenderSize.Width, size));
@@ -90,7 +90,7 @@ namespace Sniptool
             StreamGeometry Bottom_Geometry = new StreamGeometry();
             using (StreamGeometryContext sgc = Bottom_Geometry.Open())
             {
-                sgc.BeginFigure(A, true, true);
+                sgc.BeginFigure(center, true, true);
                 PointCollection points = new PointCollection();
                 double size = RenderSize.Width / 3;
                 points.Add(new Point(size, RenderSize.Height));

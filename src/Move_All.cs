@@ -81,7 +81,6 @@ namespace Sniptool
 
             Point point_1 = new Point(min_x, min_y);
             Point point_2 = new Point(max_x, max_y);
-            Rect rect = new Rect(point_1, point_2);
             return new Rect(point_1, point_2);
         }
         /// <summary>
@@ -150,16 +149,16 @@ namespace Sniptool
             this.Abstand_Verschieben = aktive_point;
             foreach (var item in Controls)
             {
-                Rect rect1 = new Rect(new Point(Canvas.GetLeft(item), Canvas.GetTop(item)), Abstand_Verschieben);
-                double abstandx = Abstand_Verschieben.X > Canvas.GetLeft(item) ? -rect1.Width : rect1.Width;
-                double abstandy = Abstand_Verschieben.Y > Canvas.GetTop(item) ? -rect1.Height : rect1.Height;
+                Rect distance = new Rect(new Point(Canvas.GetLeft(item), Canvas.GetTop(item)), Abstand_Verschieben);
+                double abstandx = Abstand_Verschieben.X > Canvas.GetLeft(item) ? -distance.Width : distance.Width;
+                double abstandy = Abstand_Verschieben.Y > Canvas.GetTop(item) ? -distance.Height : distance.Height;
                 Abstand_Controls.Add(new Point(abstandx, abstandy));
             }
             foreach (var item in Tools)
             {
-                Rect rect1 = new Rect(new Point(Canvas.GetLeft(item), Canvas.GetTop(item)), Abstand_Verschieben);
-                double abstandx = Abstand_Verschieben.X > Canvas.GetLeft(item) ? -rect1.Width : rect1.Width;
-                double abstandy = Abstand_Verschieben.Y > Canvas.GetTop(item) ? -rect1.Height : rect1.Height;
+                Rect distance = new Rect(new Point(Canvas.GetLeft(item), Canvas.GetTop(item)), Abstand_Verschieben);
+                double abstandx = Abstand_Verschieben.X > Canvas.GetLeft(item) ? -distance.Width : distance.Width;
+                double abstandy = Abstand_Verschieben.Y > Canvas.GetTop(item) ? -distance.Height : distance.Height;
                 Abstand_Tools.Add(new Point(abstandx, abstandy));
             }
             Verschieben = true;
@@ -178,12 +177,12 @@ namespace Sniptool
         }
         /// <summary>
         /// save=true remembers the current top-left and moves the group so its box starts at the
-        /// margin dp (setting scaled by DPI, rounded up); save=false moves it back to the
+        /// margin (setting scaled by DPI, rounded up); save=false moves it back to the
         /// remembered corner. Call with true before false.
         /// </summary>
         public  Rect NormalisizeToInt(bool save)
         {
-            int dp = (int)Math.Ceiling(Einstellungen.Abstand * Win32_Helper.DPI_Up_Scale);
+            int margin = (int)Math.Ceiling(Einstellungen.Abstand * Win32_Helper.DPI_Up_Scale);
             if (save == true)
             {
                 old_x = Get_Rect().X;
@@ -191,7 +190,7 @@ namespace Sniptool
                 // Offsets are taken relative to the box corner so the corner itself lands on the
                 // target point.
                 Get_Abstand(new Point(Get_Rect().X,Get_Rect().Y));
-                Move_All_TO_POINT(new Point(dp, dp));
+                Move_All_TO_POINT(new Point(margin, margin));
             }
             else
             {
@@ -205,7 +204,6 @@ namespace Sniptool
         }
         public void Move_All_TO_POINT(Point move_point)
         {
-            Point MoveToPoint = move_point;
             // Lazily computes offsets from the origin when none exist, so a move without a
             // preceding grab uses absolute element positions.
             if (Abstand_Controls.Count==0)
@@ -214,7 +212,7 @@ namespace Sniptool
             }
             for (int i = 0; i < Controls.Count; i++)
             {
-                Controls[i].point_1 = new Point(MoveToPoint.X + Abstand_Controls[i].X, MoveToPoint.Y + Abstand_Controls[i].Y);
+                Controls[i].point_1 = new Point(move_point.X + Abstand_Controls[i].X, move_point.Y + Abstand_Controls[i].Y);
                 // point_2 keeps the control's current size so moving never resizes it.
                 double posx = Controls[i].point_1.X + Controls[i].Aktive_Rectangle.Width;
                 double posy = Controls[i].point_1.Y + Controls[i].Aktive_Rectangle.Height;
@@ -223,7 +221,7 @@ namespace Sniptool
             }
             for (int i = 0; i < Tools.Count; i++)
             {
-                Tools[i].Update_Position(MoveToPoint.X + Abstand_Tools[i].X, MoveToPoint.Y + Abstand_Tools[i].Y);
+                Tools[i].Update_Position(move_point.X + Abstand_Tools[i].X, move_point.Y + Abstand_Tools[i].Y);
 
             }
             ismove = false;

@@ -87,19 +87,19 @@ namespace Sniptool
 
         private void BTN_YES_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            New(true);
+            Close_With_Answer(true);
         }
 
         private void BTN_NO_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            New(false);
+            Close_With_Answer(false);
         }
        /// <summary>
        /// Records the answer before closing so the caller can read Yes once ShowDialog returns.
        /// </summary>
-       void New(bool neu)
+       void Close_With_Answer(bool yes)
         {
-            this.Yes = neu;
+            this.Yes = yes;
             Close();
         }
     }

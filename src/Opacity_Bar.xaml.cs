@@ -4,7 +4,7 @@ using System.Windows;
 namespace Sniptool
 {
     /// <summary>
-    /// Logique d'interaction pour Opacity_Bar.xaml
+    /// Interaction logic for Opacity_Bar.xaml
     /// </summary>
     public partial class Opacity_Bar : UserControl
     {

@@ -39,8 +39,8 @@ namespace Sniptool
             LoadCategories(Einstellungen.Sticker_Folder);
 
             box_Size.SelectionChanged += Box_Size_SelectionChanged; 
-            SizeChanged += Image_Explorer_SizeChanged;
-            Loaded += Image_Explorer_Loaded;
+            SizeChanged += Sticker_Explorer_SizeChanged;
+            Loaded += Sticker_Explorer_Loaded;
 
             Kat_Name.Background = Einstellungen.Theme_BackgroundColor;
             Kat_Name.Foreground = Einstellungen.TextForeGroundColor;
@@ -60,8 +60,8 @@ namespace Sniptool
         /// </summary>
         public void Clear()
         {
-            SizeChanged -= Image_Explorer_SizeChanged;
-            Loaded -= Image_Explorer_Loaded;
+            SizeChanged -= Sticker_Explorer_SizeChanged;
+            Loaded -= Sticker_Explorer_Loaded;
 
             Sticker = null;
             Aktive_Kategorie = null;
@@ -137,7 +137,7 @@ namespace Sniptool
 
         }
 
-        private void Image_Explorer_Loaded(object sender, RoutedEventArgs e)
+        private void Sticker_Explorer_Loaded(object sender, RoutedEventArgs e)
         {
             // Preselects index 2 before the last category is restored, which reloads the size box.
             box_Size.SelectedIndex = 2;
@@ -151,7 +151,7 @@ namespace Sniptool
 
         }
 
-        private void Image_Explorer_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void Sticker_Explorer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             Update_Image_Grid();
         }
@@ -360,16 +360,16 @@ namespace Sniptool
         {
             try
             {
-                Microsoft.Win32.OpenFileDialog op = new Microsoft.Win32.OpenFileDialog()
+                Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog()
                 {
                     Filter =
                    "Image files (*.*)|*.png; *.jpg; *.gif; *.bmp; *.tiff; "
                 };
 
 
-                if (op.ShowDialog() != true)
+                if (dialog.ShowDialog() != true)
                     return;
-                string file = op.FileName;
+                string file = dialog.FileName;
 
                 BitmapImage img = new BitmapImage();
                 img.BeginInit();
@@ -383,16 +383,16 @@ namespace Sniptool
             
                 // A random file name with a ".png" extension keeps an import from replacing an
                 // existing watermark.
-                FileStream str = new FileStream(System.IO.Path.Combine(Einstellungen.Watermark_Folder, System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName()) + ".png"), FileMode.Create);
+                FileStream stream = new FileStream(System.IO.Path.Combine(Einstellungen.Watermark_Folder, System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName()) + ".png"), FileMode.Create);
 
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(img));
-                encoder.Save(str);
+                encoder.Save(stream);
 
   
 
-                str.Dispose();
-                str.Close();
+                stream.Dispose();
+                stream.Close();
                 img = null;
 
                 // Reselecting the active category reloads the folder, so the new watermark appears

@@ -33,8 +33,8 @@ namespace Sniptool
             Path = path;
             Cursor = Cursors.Hand;
 
-            MouseMove += Explorer_Item_MouseMove;
-            MouseLeave += Explorer_Item_MouseLeave;
+            MouseMove += Sticker_Item_MouseMove;
+            MouseLeave += Sticker_Item_MouseLeave;
         }
 
         /// <summary>
@@ -43,8 +43,8 @@ namespace Sniptool
         /// </summary>
         public void Clear()
         {
-            MouseMove -= Explorer_Item_MouseMove;
-            MouseLeave -= Explorer_Item_MouseLeave;
+            MouseMove -= Sticker_Item_MouseMove;
+            MouseLeave -= Sticker_Item_MouseLeave;
 
             img.UriSource = null;
             img = null;
@@ -53,7 +53,7 @@ namespace Sniptool
             Content = null;
         }
 
-        private void Explorer_Item_MouseLeave(object sender, MouseEventArgs e)
+        private void Sticker_Item_MouseLeave(object sender, MouseEventArgs e)
         {
             // Scaling is centred on the tile's middle, so the tile grows and shrinks in place
             // instead of from its corner.
@@ -61,7 +61,7 @@ namespace Sniptool
 
         }
 
-        private void Explorer_Item_MouseMove(object sender, MouseEventArgs e)
+        private void Sticker_Item_MouseMove(object sender, MouseEventArgs e)
         {
             RenderTransform = new ScaleTransform(1.3, 1.3, RenderSize.Width / 2, RenderSize.Height / 2);
 

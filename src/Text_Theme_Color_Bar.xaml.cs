@@ -34,14 +34,14 @@ namespace Sniptool
         }
 
         /// <summary>
-        /// The handlers expect sender to be a Text_Theme_Select. Any other sender gives a null obj
+        /// The handlers expect sender to be a Text_Theme_Select. Any other sender gives a null theme
         /// and throws.
         /// </summary>
-        private void Ellipse_MouseDown(object sender, MouseButtonEventArgs e)
+        private void Theme_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var obj = sender as Text_Theme_Select;
-            Color = obj.ForeGroundColor;
-            Background_Color = obj.BackGroundColor;
+            var theme = sender as Text_Theme_Select;
+            Color = theme.ForeGroundColor;
+            Background_Color = theme.BackGroundColor;
 
             // Color and Background_Color are set before the event fires, so handlers read the new
             // values. The event passes null for the sender and the args.
@@ -49,21 +49,21 @@ namespace Sniptool
                 ChangeCompleted(null, null);
         }
 
-        private void Ellipse_MouseMove(object sender, MouseEventArgs e)
+        private void Theme_MouseMove(object sender, MouseEventArgs e)
         {
-            var obj = sender as Text_Theme_Select;
+            var theme = sender as Text_Theme_Select;
 
-            obj.rect_BackGroundColor.Stroke = Brushes.Black;
-            obj.rect_BackGroundColor.StrokeThickness = 1.0;
+            theme.rect_BackGroundColor.Stroke = Brushes.Black;
+            theme.rect_BackGroundColor.StrokeThickness = 1.0;
         }
 
-        private void Ellipse_MouseLeave(object sender, MouseEventArgs e)
+        private void Theme_MouseLeave(object sender, MouseEventArgs e)
         {
-            var obj = sender as Text_Theme_Select;
+            var theme = sender as Text_Theme_Select;
             // Leaving a swatch restores the white stroke, which ends the hover highlight set in
             // MouseMove.
-            obj.rect_BackGroundColor.Stroke = OnMouseMove_Color;
-            obj.rect_BackGroundColor.StrokeThickness = 1.0;
+            theme.rect_BackGroundColor.Stroke = OnMouseMove_Color;
+            theme.rect_BackGroundColor.StrokeThickness = 1.0;
         }
     }
 }

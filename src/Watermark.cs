@@ -44,10 +44,10 @@ namespace Sniptool
             System.Drawing.Text.InstalledFontCollection InstalledFonts = new System.Drawing.Text.InstalledFontCollection();
             foreach (System.Drawing.FontFamily item in InstalledFonts.Families)
             {
-                ListBoxItem bb = new ListBoxItem();
-                bb.Content = item.Name;
-                bb.FontFamily = new FontFamily(item.Name.ToString());
-                box_Fonts.Items.Add(bb);
+                ListBoxItem font_item = new ListBoxItem();
+                font_item.Content = item.Name;
+                font_item.FontFamily = new FontFamily(item.Name);
+                box_Fonts.Items.Add(font_item);
             }
             // The handler is attached only after the list is filled, so adding the fonts does not
             // raise selection changes.
@@ -108,10 +108,10 @@ namespace Sniptool
             // colour. Only RGB is kept, which makes the chosen colour fully opaque.
             _dlg.ShowDialog();
 
-            Brush BB = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
-            btn_Border_Color.Fill = BB;
+            Brush color = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
+            btn_Border_Color.Fill = color;
 
-            Aktive_Item.Set_Border_Color(BB.ToString());
+            Aktive_Item.Set_Border_Color(color.ToString());
 
             _dlg = null;
         }
@@ -128,10 +128,10 @@ namespace Sniptool
             if (_dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
 
-            Brush BB = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
-            btn_Background_Color.Fill = BB;
+            Brush color = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
+            btn_Background_Color.Fill = color;
 
-            Aktive_Item.Set_Background_Color(BB.ToString());
+            Aktive_Item.Set_Background_Color(color.ToString());
             _dlg = null;
         }
 
@@ -142,10 +142,10 @@ namespace Sniptool
             if (_dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
 
-            Brush BB = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
-            btn_Font_Color.Fill = BB;
+            Brush color = new SolidColorBrush(Color.FromRgb(_dlg.Color.R, _dlg.Color.G, _dlg.Color.B));
+            btn_Font_Color.Fill = color;
 
-            Aktive_Item.Set_Font_Color(BB.ToString());
+            Aktive_Item.Set_Font_Color(color.ToString());
             _dlg = null;
         }
 
@@ -185,18 +185,18 @@ namespace Sniptool
                 {
                     // Font names are compared exactly. If the saved family is not installed, no
                     // entry is selected and the font stays unchanged.
-                    if (item.Content.ToString() == _load.Font_Family.ToString())
+                    if (item.Content.ToString() == _load.Font_Family)
                     {
                         box_Fonts.SelectedItem = item;
                     }
                 }
 
                 // Font Colore
-                btn_Font_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Font_Color.ToString()));
+                btn_Font_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Font_Color));
                 Aktive_Item.Set_Font_Color(_load.Font_Color);
 
                 // Back Color
-                btn_Background_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Background_Color.ToString()));
+                btn_Background_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Background_Color));
                 Aktive_Item.Set_Background_Color(_load.Background_Color);
 
                 // Sizes
@@ -214,8 +214,8 @@ namespace Sniptool
                 slider_Border_Thickness.Value = _load.Border_Size;
                 slider_Border_Radius.Value = _load.Border_Radius;
 
-                btn_Border_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Border_Color.ToString()));
-                Aktive_Item.Set_Border_Color(_load.Border_Color.ToString());
+                btn_Border_Color.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_load.Border_Color));
+                Aktive_Item.Set_Border_Color(_load.Border_Color);
 
                 this.txt_Text.Text = _load.Text;
                 Aktive_Item.Set_Text(_load.Text);
@@ -303,7 +303,7 @@ namespace Sniptool
                 fs.Close();
                 fs.Dispose();
 
-                lbl_Path.Content = System.IO.Path.GetFileName(Path).ToString();
+                lbl_Path.Content = System.IO.Path.GetFileName(Path);
 
                 MemoryStream memStream = new MemoryStream();
                 // The image is re-encoded as PNG so the item and the settings file hold one byte
@@ -418,9 +418,7 @@ namespace Sniptool
                     using (XmlReader Reader = XmlReader.Create(FSLOAD, Reader_Settings))
                     {
                         XmlSerializer XS = new XmlSerializer(typeof(Watermark_SaveLoad));
-                        Watermark_SaveLoad BSL_Load = (Watermark_SaveLoad)XS.Deserialize(Reader);
-
-                        return BSL_Load;
+                        return (Watermark_SaveLoad)XS.Deserialize(Reader);
                     }
                 }
             }

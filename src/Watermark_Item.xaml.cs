@@ -79,12 +79,12 @@ namespace Sniptool
             // ColorConverter accepts names or hex strings such as "#FF000000"; an unknown string
             // throws.
             Text_Control.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_fontcolor));
-            Einstellungen.Save_Watermark.Font_Color = _fontcolor.ToString();
+            Einstellungen.Save_Watermark.Font_Color = _fontcolor;
         }
         public void Set_Background_Color(string _bg_color)
         {
             Background_Control.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_bg_color));
-            Einstellungen.Save_Watermark.Background_Color = _bg_color.ToString();
+            Einstellungen.Save_Watermark.Background_Color = _bg_color;
         }
         public void Set_Border_Color(string _border_color)
         {

@@ -108,7 +108,7 @@ namespace Sniptool
         {
             // Visible controls get consecutive canvas z-values from 0 in list order. Hidden ones
             // are skipped, so they leave no gaps.
-            int inv_counter = 0;
+            int visible_counter = 0;
             //hier lauter wiederrgaben von elementen der liste mit den jeweils vorhandenen indexen
             for (int i = 0; i < Controls_List.Count; i++)
             {
@@ -118,8 +118,8 @@ namespace Sniptool
                 //hier codierung für das canvas positionierungssystem true-false-top
                 if (Controls_List[i].is_Visible)
                 {
-                    Canvas.SetZIndex(Controls_List[i], inv_counter);
-                    inv_counter++;
+                    Canvas.SetZIndex(Controls_List[i], visible_counter);
+                    visible_counter++;
                 }
                 else
                 {

@@ -8,7 +8,6 @@
  * to crop the picture in device pixels.
  */
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -23,10 +22,10 @@ namespace Sniptool
     public partial class Cut_Control : UserControl
     {
         /// <summary>
-        /// Used as the smallest width and height the crop may have. The constructor sets it to 35,
-        /// and CheckBorder and Can_Cut compare against it.
+        /// The smallest width and height the crop may have. The constructor sets it to 35, and
+        /// CheckBorder and Can_Cut compare against it.
         /// </summary>
-        public int Max_Size { get; private set; }
+        public int Min_Size { get; private set; }
 
 
         #region Variables
@@ -103,7 +102,7 @@ namespace Sniptool
             this.Bottom_Left_GR.MouseUp += (a, b) => { move_left = false; move_bottom = false; };
             this.Bottom_Right_GR.MouseUp += (a, b) => { move_right = false; move_bottom = false; };
 
-            this.Max_Size = (int)35;
+            this.Min_Size = 35;
         }
 
         private void BG_Grid_MouseDown(object sender, MouseButtonEventArgs e)
@@ -130,12 +129,12 @@ namespace Sniptool
         }
 
         /// <summary>
-        /// Returns false when the width or height of Aktive_Size is under Max_Size: 30 by 200 gives
+        /// Returns false when the width or height of Aktive_Size is under Min_Size: 30 by 200 gives
         /// false, and 35 by 35 gives true. The current crop insets are not looked at.
         /// </summary>
         public bool Can_Cut()
         {
-            if (Aktive_Size.Width < Max_Size || Aktive_Size.Height < Max_Size)
+            if (Aktive_Size.Width < Min_Size || Aktive_Size.Height < Min_Size)
             {
                 return false;
             }
@@ -256,7 +255,7 @@ namespace Sniptool
                 BOTTOM_Pos = (Aktive_Size.Top + Aktive_Size.Height) - e.GetPosition(BG_Grid).Y;
             }
             // Clamping must run before the insets are applied. Otherwise a handle drag could
-            // shrink the crop below Max_Size, or the strips could get negative widths, which WPF
+            // shrink the crop below Min_Size, or the strips could get negative widths, which WPF
             // rejects.
             CheckBorder();
             // The strips use negative margins to draw outside this control. The left and right
@@ -302,9 +301,9 @@ namespace Sniptool
             // The caller's image loses its source once it has been rendered.
             cut_img.Source = null;
             // Round-trips through PNG to get a System.Drawing.Bitmap that GDI+ can crop.
-            PngBitmapEncoder png = new PngBitmapEncoder();
-            png.Frames.Add(BitmapFrame.Create(render_bmp));
-            png.Save(ms);
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(render_bmp));
+            encoder.Save(ms);
 
             // The bitmap reads from ms, so the stream stays open until the crop is drawn.
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ms);
@@ -358,14 +357,13 @@ namespace Sniptool
 
         private void CheckBorder()
         {
-            int max_size = this.Max_Size;
-            // When a handle drag leaves the width at or under max_size, the moving edge is pushed
-            // back so exactly max_size remains. On an 800-wide area with RIGHT_Pos 300, a left
+            // When a handle drag leaves the width at or under Min_Size, the moving edge is pushed
+            // back so exactly Min_Size remains. On an 800-wide area with RIGHT_Pos 300, a left
             // edge dragged to 480 is reset to 800 - (300 + 35) = 465.
-            if (Aktive_Size.Width - (LEFT_Pos + RIGHT_Pos) <= max_size)
+            if (Aktive_Size.Width - (LEFT_Pos + RIGHT_Pos) <= Min_Size)
             {
-                if (move_left == true && move_Free == false) LEFT_Pos = Aktive_Size.Width - (RIGHT_Pos + max_size);
-                if (move_right == true && move_Free == false) RIGHT_Pos =  Aktive_Size.Width - (LEFT_Pos + max_size);
+                if (move_left == true && move_Free == false) LEFT_Pos = Aktive_Size.Width - (RIGHT_Pos + Min_Size);
+                if (move_right == true && move_Free == false) RIGHT_Pos =  Aktive_Size.Width - (LEFT_Pos + Min_Size);
                 // A free drag is not clamped; the cut button is hidden instead while the rectangle
                 // is too small.
                 if (move_Free == true)
@@ -374,10 +372,10 @@ namespace Sniptool
                 }
             }
                 
-            if (Aktive_Size.Height - (TOP_Pos + BOTTOM_Pos) <= max_size)
+            if (Aktive_Size.Height - (TOP_Pos + BOTTOM_Pos) <= Min_Size)
             {
-                if (move_top == true && move_Free == false) TOP_Pos = Aktive_Size.Height - (BOTTOM_Pos + max_size);
-                if (move_bottom == true && move_Free == false) BOTTOM_Pos = Aktive_Size.Height - (TOP_Pos + max_size);
+                if (move_top == true && move_Free == false) TOP_Pos = Aktive_Size.Height - (BOTTOM_Pos + Min_Size);
+                if (move_bottom == true && move_Free == false) BOTTOM_Pos = Aktive_Size.Height - (TOP_Pos + Min_Size);
                 if (move_Free == true)
                 {
                     Show_Cut_Button(false);
@@ -393,10 +391,10 @@ namespace Sniptool
             if (BOTTOM_Pos < 0) BOTTOM_Pos = 0;
             // RenderSize still holds the size from the previous layout, because the new margin is
             // applied only after this method returns. The button therefore shows once the last
-            // laid-out crop is over Max_Size in both directions.
-            if (this.RenderSize.Width > Max_Size)
+            // laid-out crop is over Min_Size in both directions.
+            if (this.RenderSize.Width > Min_Size)
             {
-                if (this.RenderSize.Height > Max_Size)
+                if (this.RenderSize.Height > Min_Size)
                 {
                     Show_Cut_Button(true);
                 }

@@ -98,8 +98,8 @@ namespace Sniptool
 			Control_ID = this.GetHashCode();
 
 			// The border is scaled by the DPI factor so it looks one physical pixel wide.
-			Gr_Border.StrokeThickness = 1 * Win32_Helper.DPI_Down_Scale;
-			Gr_Border_White.StrokeThickness = 1 * Win32_Helper.DPI_Down_Scale;
+			Gr_Border.StrokeThickness = Win32_Helper.DPI_Down_Scale;
+			Gr_Border_White.StrokeThickness = Win32_Helper.DPI_Down_Scale;
 
 			Comment_Text = "++";
 
@@ -581,7 +581,7 @@ namespace Sniptool
 			}
 		}
 
-		private void Gr_Rechtsunten_MouseMove(object sender, MouseEventArgs e)
+		private void Gr_RechtsUnten_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (Mouse.LeftButton == MouseButtonState.Pressed && Cursor != Cursors.SizeAll)
 			{
@@ -933,15 +933,13 @@ namespace Sniptool
 
 			if (Overlay_Control == true)
 			{
-				// The fill colour is always the top-left pixel of the sampled area, not an average
-				// of the area.
-				System.Drawing.Color Middle_color = Sector.GetPixel(0, 0);
+				// The fill colour is the top-left pixel of the sampled area.
+				System.Drawing.Color Fill_color = Sector.GetPixel(0, 0);
 				
 				using (System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(Sector))
 				{
-					System.Drawing.Brush brush = new System.Drawing.SolidBrush(Middle_color);
-					float k = 0;
-					graph.FillRectangle(brush, new System.Drawing.RectangleF(k, k, Sector.Width, Sector.Height));
+					System.Drawing.Brush brush = new System.Drawing.SolidBrush(Fill_color);
+					graph.FillRectangle(brush, new System.Drawing.RectangleF(0, 0, Sector.Width, Sector.Height));
 
 					brush.Dispose();
 					brush = null;
@@ -1249,7 +1247,7 @@ namespace Sniptool
 				txt_Comment.Text = Einstellungen.Save_Watermark.Text;
 			}
 
-			Comment_Text = txt_Comment.Text.ToString();
+			Comment_Text = txt_Comment.Text;
 		}
 
 		private void Gr_Comment_SizeChanged(object sender, SizeChangedEventArgs e)

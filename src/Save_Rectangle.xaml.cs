@@ -36,11 +36,11 @@ namespace Sniptool {
             Save_Rect_1.UseLayoutRounding = true;
             // The white rectangle under the black dashed one shows through the gaps, so both need
             // the same scaled thickness.
-            Save_Rect_1.StrokeThickness = 1 * Win32_Helper.DPI_Down_Scale;
+            Save_Rect_1.StrokeThickness = Win32_Helper.DPI_Down_Scale;
 
             Save_Rect_2.SnapsToDevicePixels = true;
             Save_Rect_2.UseLayoutRounding = true;
-            Save_Rect_2.StrokeThickness = 1 * Win32_Helper.DPI_Down_Scale;
+            Save_Rect_2.StrokeThickness = Win32_Helper.DPI_Down_Scale;
         }
 
         private void Timer_animation_Tick(object sender, EventArgs e) {
