@@ -226,7 +226,7 @@ namespace Sniptool
 
         /// <summary>
         /// Returns the two drag points in the parent canvas's coordinates and stores the absolute
-        /// width and height in Rect_Widht and Rect_Height; e.g. canvas offset (100, 50) with points
+        /// width and height in Rect_Width and Rect_Height; e.g. canvas offset (100, 50) with points
         /// (10,20) and (40,5) gives (110,70) and (140,55), width 30, height 15.
         /// </summary>
         public override List<Point> getSize()
@@ -245,7 +245,7 @@ namespace Sniptool
             Point Point2 = new Point(Arrow_PosX2 + Item_PosX, Arrow_PosY2 + Item_PosY);
 
             var rect = new Rect(Point1, Point2);
-            Rect_Widht = rect.Width;
+            Rect_Width = rect.Width;
             Rect_Height = rect.Height;
             List<Point> PointList = new List<Point>();
             PointList.Add(Point1);

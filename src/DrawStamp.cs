@@ -81,13 +81,13 @@ namespace Sniptool
             double x = Canvas.GetLeft(this);
             double y = Canvas.GetTop(this);
 
-            // Bounds are bg_rect shifted by the canvas offset, and they also set Rect_Widht and
+            // Bounds are bg_rect shifted by the canvas offset, and they also set Rect_Width and
             // Rect_Height as a side effect.
             Point point = new Point(x + bg_rect.X, y + bg_rect.Y);
             Point point2 = new Point(x +bg_rect.X + bg_rect.Width, y +bg_rect.Y + bg_rect.Height);
             Rect rect = new Rect(point, point2);
 
-            Rect_Widht = rect.Width;
+            Rect_Width = rect.Width;
             Rect_Height = rect.Height;
             return new List<Point>() { point, point2 };
         }

@@ -47,7 +47,7 @@ namespace Sniptool
 
         public Size Size;
 
-        public double Rect_Widht { get; set; }
+        public double Rect_Width { get; set; }
 
         public double Rect_Height { get; set; }
 

@@ -97,7 +97,7 @@ namespace Sniptool
             box_Auto_Position.IsChecked = Einstellungen.Auto_Update_CenterPosition;
             box_LiveShot.IsChecked = Einstellungen.LiveShot;
             box_Auto_Detect_Rect.IsChecked = Einstellungen.Auto_Detect_Rect;
-            box_Show_Cooardinates.IsChecked = Einstellungen.Show_Coordinates;
+            box_Show_Coordinates.IsChecked = Einstellungen.Show_Coordinates;
             box_Select_Animation.IsChecked = Einstellungen.Select_Animation;
             box_Enable_Watermark.IsChecked = Einstellungen.Watermark_ScreenShot;
             box_Close_Sniptool_Dialog.IsChecked = Einstellungen.Close_Sniptool_Dialog;
@@ -337,12 +337,12 @@ namespace Sniptool
             Einstellungen.Auto_Detect_Rect = false;
         }
 
-        private void box_Show_Cooardinates_Checked(object sender, RoutedEventArgs e)
+        private void box_Show_Coordinates_Checked(object sender, RoutedEventArgs e)
         {
             Einstellungen.Show_Coordinates = true;
         }
 
-        private void box_Show_Cooardinates_Unchecked(object sender, RoutedEventArgs e)
+        private void box_Show_Coordinates_Unchecked(object sender, RoutedEventArgs e)
         {
             Einstellungen.Show_Coordinates = false;
         }

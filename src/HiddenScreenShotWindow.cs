@@ -21,7 +21,7 @@ namespace Sniptool
 	public class HiddenScreenShotWindow : Window
 	{
 		private double N_Width;
-		private double N_Heigth;
+		private double N_Height;
 		private double N_Left;
 		private double N_Top;
 		
@@ -92,7 +92,7 @@ namespace Sniptool
 			}
 			
 			N_Width = SystemParameters.VirtualScreenWidth * Win_Scale;
-			N_Heigth = SystemParameters.VirtualScreenHeight * Win_Scale;
+			N_Height = SystemParameters.VirtualScreenHeight * Win_Scale;
 			N_Left = SystemParameters.VirtualScreenLeft * Einstellungen.WinScale_X;
 			N_Top = SystemParameters.VirtualScreenTop * Einstellungen.WinScale_Y;
 			
@@ -102,7 +102,7 @@ namespace Sniptool
 			uint SWP_NOCOPYBITS = 0x0100;
 			uint SWP_NOSENDCHANGING = 0x0400;
 			
-			Declarations.SetWindowPos(hWnd,IntPtr.Zero,(int)N_Left, (int)N_Top, (int)N_Width, (int)N_Heigth,SWP_NOCOPYBITS | SWP_NOSENDCHANGING | SWP_SHOWWINDOW);
+			Declarations.SetWindowPos(hWnd,IntPtr.Zero,(int)N_Left, (int)N_Top, (int)N_Width, (int)N_Height,SWP_NOCOPYBITS | SWP_NOSENDCHANGING | SWP_SHOWWINDOW);
 			
 			AddChild(BG_Grid);
 			
@@ -122,7 +122,7 @@ namespace Sniptool
 		
 		private void Add_Quick_Save(Rect pos, BitmapImage screenshot)
 		{
-			Save_Control = new Quick_Save_Control(screenshot, new Rect(0,0,N_Width,N_Heigth));
+			Save_Control = new Quick_Save_Control(screenshot, new Rect(0,0,N_Width,N_Height));
 			Save_Control.Set_Position(pos, AktiveControl);
 			
 			BG_Grid.Children.Add(Save_Control);
@@ -313,10 +313,10 @@ namespace Sniptool
 			
 			const int outlineBorderWidth = 2;
 			int ImgWidth = (int)loc.Width -outlineBorderWidth;
-			int ImgHeigth = (int)loc.Height -outlineBorderWidth;
+			int ImgHeight = (int)loc.Height -outlineBorderWidth;
 			MemoryStream mem = new MemoryStream();
 			
-			using (Bitmap bitmap = new Bitmap(ImgWidth,ImgHeigth))
+			using (Bitmap bitmap = new Bitmap(ImgWidth,ImgHeight))
 			{
 				
 				Graphics g = Graphics.FromImage(bitmap);
@@ -334,7 +334,7 @@ namespace Sniptool
 			screenshot.CacheOption = BitmapCacheOption.OnLoad;
 			
 			screenshot.DecodePixelWidth = ImgWidth;
-			screenshot.DecodePixelHeight = ImgHeigth;
+			screenshot.DecodePixelHeight = ImgHeight;
 			
 			screenshot.StreamSource = mem;
 			screenshot.EndInit();
@@ -365,7 +365,7 @@ namespace Sniptool
 			Polygon.AddPolygon(myPoints);
 			
 			int ImgWidth = 0;
-			int ImgHeigth = 0;
+			int ImgHeight = 0;
 			
 			using (Bitmap bitmap = new Bitmap((int)loc.Width,(int)loc.Height))
 			{
@@ -386,7 +386,7 @@ namespace Sniptool
 					dest.Save(mem,System.Drawing.Imaging.ImageFormat.Png);
 					
 					ImgWidth = dest.Width;
-					ImgHeigth = dest.Height;
+					ImgHeight = dest.Height;
 					
 					g.Dispose();
 					dc.Dispose();
@@ -400,7 +400,7 @@ namespace Sniptool
 			screenshot.BeginInit();
 			screenshot.CacheOption = BitmapCacheOption.OnLoad;
 			screenshot.DecodePixelWidth = ImgWidth;
-			screenshot.DecodePixelHeight = ImgHeigth;
+			screenshot.DecodePixelHeight = ImgHeight;
 			
 			screenshot.StreamSource = mem;
 			screenshot.EndInit();
@@ -470,7 +470,7 @@ namespace Sniptool
 		protected override void OnRender(DrawingContext drawingContext)
 		{
 			drawingContext.PushOpacity(0.005);
-			drawingContext.DrawRectangle(Brushes.White, null, new Rect(N_Left, N_Top, N_Width, N_Heigth));
+			drawingContext.DrawRectangle(Brushes.White, null, new Rect(N_Left, N_Top, N_Width, N_Height));
 		}
 		#endregion
 		public enum ScreenShot_Type

@@ -12,7 +12,7 @@ namespace Sniptool
     /// </summary>
     public partial class Quick_Save_Control : UserControl
     {
-        private double Opactiy_BG = 0.8d;
+        private double Opacity_BG = 0.8d;
         //Property
         BitmapImage ScreenShotImage = null;
         ImageBrush BG_Brush = null;
@@ -219,7 +219,7 @@ namespace Sniptool
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            drawingContext.PushOpacity(Opactiy_BG);
+            drawingContext.PushOpacity(Opacity_BG);
             drawingContext.DrawRectangle(Brushes.White, null, new Rect(0, 0, Area_Size.Width, Area_Size.Height));
         }
     }

@@ -68,7 +68,7 @@ namespace Sniptool
                 {
                     Last_Position = new Point(Einstellungen.Last_Position_X, Einstellungen.Last_Position_Y);
                 }
-                Set_Aktive_Positon();
+                Set_Aktive_Position();
             }
             else
             {
@@ -140,7 +140,7 @@ namespace Sniptool
             Last_Position = new Point(Einstellungen.Last_Position_X, Einstellungen.Last_Position_Y);
         }
 
-        public void Set_Aktive_Positon()
+        public void Set_Aktive_Position()
         {
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
             this.Left = Last_Position.X;
@@ -241,7 +241,7 @@ namespace Sniptool
                 BeginAnimation(HeightProperty, null);
                 Height = Einstellungen.QuickStartSize.Height;
                 Last_Position = new Point(SystemParameters.PrimaryScreenWidth - (this.Width + 25), SystemParameters.PrimaryScreenHeight - (this.Height + 50));
-                Set_Aktive_Positon();
+                Set_Aktive_Position();
             }
             Show();
             WindowState = WindowState.Normal;

@@ -30,7 +30,7 @@ namespace Sniptool
         private ImageBrush BG_Brush;
         private Rectangle Rectangle_Select;
         private Rect Area_Size; //Größe des Bildes das gescreenot wird
-        private double Opactiy_BG;
+        private double Opacity_BG;
         private bool move;
         private Point Move_Point;
         private DispatcherTimer timer;
@@ -278,9 +278,9 @@ namespace Sniptool
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            // Fills the Area_Size region with a transparent brush at Opactiy_BG opacity; nothing
+            // Fills the Area_Size region with a transparent brush at Opacity_BG opacity; nothing
             // visible is drawn over the area.
-            drawingContext.PushOpacity(Opactiy_BG);
+            drawingContext.PushOpacity(Opacity_BG);
             drawingContext.DrawRectangle(Brushes.Transparent, null,
                 new Rect(0, 0, Area_Size.Width, Area_Size.Height));
         }

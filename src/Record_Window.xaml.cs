@@ -28,7 +28,7 @@ namespace Sniptool
         private Rectangle Rectangle_Select;
         private Rectangle Rectangle_BG;
         private Rect Area_Size;
-        private double Opactiy_BG;
+        private double Opacity_BG;
         private bool move = false;
         private Point Move_Point;
         private DispatcherTimer timer;
@@ -435,7 +435,7 @@ namespace Sniptool
         {
             // Filling the area with a transparent brush keeps that region hit-testable, so mouse
             // input over it reaches this window.
-            drawingContext.PushOpacity(Opactiy_BG);
+            drawingContext.PushOpacity(Opacity_BG);
             drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(0, 0, Area_Size.Width, Area_Size.Height));
         }
         #endregion

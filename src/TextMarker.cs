@@ -118,7 +118,7 @@ namespace Sniptool
             double half = AktiveType == DrawType.Spray ? 1 : Pen_Size / 2;
             Point point1 = new Point(pos.Min(p => p.X) - half + left, pos.Min(p => p.Y) - half + top);
             Point point2 = new Point(pos.Max(p => p.X) + half + left, pos.Max(p => p.Y) + half + top);
-            Rect_Widht = point2.X - point1.X;
+            Rect_Width = point2.X - point1.X;
             Rect_Height = point2.Y - point1.Y;
             return new List<Point> { point1, point2 };
         }

@@ -165,7 +165,7 @@ namespace Sniptool
         }
         private void Slider_Margin_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            Aktive_Item.Set_Marging((int)slider_Margin.Value);
+            Aktive_Item.Set_Margin((int)slider_Margin.Value);
         }
         private void Slider_Size_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {

@@ -39,7 +39,7 @@ namespace Sniptool
             Set_Border_Color(Brushes.Black.ToString());
             Set_Border_Size(0);
             Set_Border_Radius(0);
-            Set_Marging(0);
+            Set_Margin(0);
             Set_Opacity(0.35);
             Set_Size(34);
             // These defaults also write to the saved settings, since every setter stores its value
@@ -62,7 +62,7 @@ namespace Sniptool
             Set_Border_Color(_load.Border_Color);
             Set_Border_Size(_load.Border_Size);
             Set_Border_Radius(_load.Border_Radius);
-            Set_Marging(_load.Margin); 
+            Set_Margin(_load.Margin); 
             Set_Opacity(_load.Opacity);
             Set_Size(_load.Size);
             Set_Text(_load.Text);
@@ -105,7 +105,7 @@ namespace Sniptool
             Background_Control.RadiusY = _border_radius;
             Einstellungen.Save_Watermark.Border_Radius = _border_radius;
         }
-        public void Set_Marging(int _margin)
+        public void Set_Margin(int _margin)
         {
             Margin = new Thickness(_margin);
             // The negative margin makes the background rectangle reach back out over the item's
