@@ -160,13 +160,13 @@ namespace Sniptool
             // A null Data value marks the end of the stream.
             if(e.Data != null)
             {
-                Error_Report += e.Data.ToString() + Environment.NewLine;
+                Error_Report += e.Data + Environment.NewLine;
 
                 // The match ignores case. This handler runs on a background thread, not the UI
                 // thread.
-                if (e.Data.ToString().IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (e.Data.IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    System.Windows.MessageBox.Show(e.Data.ToString(), "FFmpeg - Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    System.Windows.MessageBox.Show(e.Data, "FFmpeg - Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     return;
                 }
             }
