@@ -82,7 +82,7 @@ namespace Sniptool
         public static double WinScale_Y = 1;
         public static double Windows_Scale_Factor = 1;
         public static Effect myDropShadowEffect;
-        public static Watermark_SaveLoad Save_Watermark = new Watermark_SaveLoad().Load();
+        public static Watermark_SaveLoad Save_Watermark = new Watermark_SaveLoad();
         public static ImageSource Stamp_Image;
 
         private static Brush To_Brush(string color)
